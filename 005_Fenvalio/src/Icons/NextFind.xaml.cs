@@ -1,0 +1,17 @@
+using System.CodeDom.Compiler;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+#pragma warning disable CL0005 // Do not declare types in a namespace
+namespace Fenvalio.Icons
+{
+    public partial class NextFind : UserControl
+    {
+        /// <summary>
+        /// Builds the icon from its XAML; there is no way to recolour it.
+        /// </summary>
+        public NextFind()
+            => InitializeComponent();
+    }
+}

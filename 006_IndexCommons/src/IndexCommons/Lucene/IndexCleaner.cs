@@ -1,0 +1,13 @@
+namespace IndexCommons.Lucene
+{
+    /// <summary>
+    /// Holds no state and no behaviour.
+    /// </summary>
+    internal class IndexCleaner
+    {
+        public IndexCleaner()
+        {
+
+        }
+    }
+}

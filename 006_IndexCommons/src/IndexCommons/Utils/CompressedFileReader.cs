@@ -1,0 +1,18 @@
+using IndexCommons.Parser;
+
+namespace IndexCommons.Utils;
+
+using IndexCommons.Lucene;
+using IndexCommons.Models;
+
+public class CompressedFileReader
+{
+    /// <summary>
+    /// Parser formats are built anew on every call and handed to LuceneSearcher to open the file.
+    /// </summary>
+    public static StreamCascade OpenCompressedFileStream(string filename, CancellationToken token)
+    {
+        var formats = ParserInitialization.CreateFormatsWithParserConfiguration();
+        return LuceneSearcher.GetFileStream(filename, formats, token);
+    }
+}
