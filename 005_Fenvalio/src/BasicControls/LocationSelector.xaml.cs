@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using IndexCommons.Models;
 using Fenvalio.Properties;
-using Fenvalio.Workarounds;
 
 namespace Fenvalio.BasicControls
 {

@@ -33,7 +33,7 @@ internal class ImageConverter
 	/// Returns the JPEG bytes together with the final width and height; the quality value is passed
 	/// to the JPEG encoder.
 	/// </summary>
-	public static (byte[], int, int) ConvertToJpg(byte[] image, long quality, int maxLongSide = 65536, int maxShortSide = 65536) {
+	public static (byte[] bytes, int, int) ConvertToJpg(byte[] image, long quality, int maxLongSide = 65536, int maxShortSide = 65536) {
 		Bitmap img = null;
 		MemoryStream ms = new MemoryStream(image);
 		img = new Bitmap(ms);

@@ -363,7 +363,7 @@ public class Models
 
 	// see https://ai.google.dev/gemini-api/docs/models:
 	// language support per model for (business) English, Spanish, Japanese, German, French, Italian
-	public enum ModelBusinessSupport { OpenAI = 1, Anthropic = 2, Gemini = 4 };
+	public enum ModelBusinessSupport { None = 0, OpenAI = 1, Anthropic = 2, Gemini = 4 };
 
 	// to help determining which language are supported by all models
 	public static (string Language, ModelBusinessSupport Providers)[] LanguageSupportAnthropic = [

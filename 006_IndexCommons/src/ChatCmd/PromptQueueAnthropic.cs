@@ -436,7 +436,7 @@ namespace ChatCmd
                     {
                         // Images are always re-encoded as JPEG at quality 90 and resized to the
                         // model limits, which matches the media_type default of image/jpeg.
-                        var (jpgBytes, width, height) = ImageConverter.ConvertToJpg(part as byte[], imageQuality: 90, Model.MaxLargeSide, Model.MaxSmallSide);
+                        var (jpgBytes, width, height) = ImageConverter.ConvertToJpg(part as byte[], quality: 90, Model.MaxLargeSide, Model.MaxSmallSide);
                         var base64 = Convert.ToBase64String(jpgBytes);
                         
                         var la = new AnthropicImageContent()

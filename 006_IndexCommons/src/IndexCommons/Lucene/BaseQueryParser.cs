@@ -52,8 +52,8 @@ namespace IndexCommons.Lucene
                     // A missing start or end leaves that side of the date range open; both bounds
                     // are inclusive and use millisecond resolution.
                     TermRangeQuery trqModifiedDate = new TermRangeQuery(ModifiedDateField,
-                        options.Start == null ? null : new BytesRef(DateTools.DateToString(options.Start.Value, DateTools.Resolution.MILLISECOND)),
-                        options.End == null ? null : new BytesRef(DateTools.DateToString(options.End.Value, DateTools.Resolution.MILLISECOND)), true, true);
+                        options.Start == null ? null : new BytesRef(DateTools.DateToString(options.Start.Value, DateResolution.MILLISECOND)),
+                        options.End == null ? null : new BytesRef(DateTools.DateToString(options.End.Value, DateResolution.MILLISECOND)), true, true);
                     boolQueryWrapping.Add(trqModifiedDate, Occur.MUST);
                 }
 

@@ -157,13 +157,13 @@ namespace IndexCommons.Lucene
                 DateTime creationDateTime = creationDateOverride.HasValue ? creationDateOverride.Value : File.GetCreationTime(filename);
                 DateTime lastWriteTime = lastWriteDateOverride.HasValue ? lastWriteDateOverride.Value : File.GetLastWriteTime(filename);
 
-                string creationDateTimeStr = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND);
+                string creationDateTimeStr = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND);
 
                 TextIndexInformation result = new TextIndexInformation()
                 {
                     FullPath = filename,
-                    CreationDateTime = global::Lucene.Net.Documents.DateTools.DateToString(creationDateTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND),
-                    LastWriteDateTime = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND),
+                    CreationDateTime = global::Lucene.Net.Documents.DateTools.DateToString(creationDateTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND),
+                    LastWriteDateTime = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND),
                     FileSize = fileSize,
                     FileType = ParserInitialization.ExtensionToFileType.ContainsKey(fileExtension) ? ParserInitialization.ExtensionToFileType[fileExtension] : FileType.DocumentFile,
                 };
@@ -246,13 +246,13 @@ namespace IndexCommons.Lucene
                 DateTime creationDateTime = creationDateOverride.HasValue ? creationDateOverride.Value : File.GetCreationTime(filename);
                 DateTime lastWriteTime = lastWriteDateOverride.HasValue ? lastWriteDateOverride.Value : File.GetLastWriteTime(filename);
 
-                string creationDateTimeStr = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND);
+                string creationDateTimeStr = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND);
 
                 MediaIndexInformation result = new MediaIndexInformation()
                 {
                     FullPath = filename,
-                    CreationDateTime = global::Lucene.Net.Documents.DateTools.DateToString(creationDateTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND),
-                    LastWriteDateTime = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND),
+                    CreationDateTime = global::Lucene.Net.Documents.DateTools.DateToString(creationDateTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND),
+                    LastWriteDateTime = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND),
                     FileSize = fileSize,
                     FileType = ParserInitialization.ExtensionToFileType.ContainsKey(fileExtension) ? ParserInitialization.ExtensionToFileType[fileExtension] : FileType.DocumentFile,
                 };
@@ -315,13 +315,13 @@ namespace IndexCommons.Lucene
                 DateTime creationDateTime = creationDateOverride.HasValue ? creationDateOverride.Value : File.GetCreationTime(filename);
                 DateTime lastWriteTime = lastWriteDateOverride.HasValue ? lastWriteDateOverride.Value : File.GetLastWriteTime(filename);
 
-                string creationDateTimeStr = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND);
+                string creationDateTimeStr = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND);
 
                 CompressedIndexInformation result = new CompressedIndexInformation()
                 {
                     FullPath = filename,
-                    CreationDateTime = global::Lucene.Net.Documents.DateTools.DateToString(creationDateTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND),
-                    LastWriteDateTime = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateTools.Resolution.MILLISECOND),
+                    CreationDateTime = global::Lucene.Net.Documents.DateTools.DateToString(creationDateTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND),
+                    LastWriteDateTime = global::Lucene.Net.Documents.DateTools.DateToString(lastWriteTime, global::Lucene.Net.Documents.DateResolution.MILLISECOND),
                     FileSize = fileSize,
                     FileType = ParserInitialization.ExtensionToFileType.ContainsKey(fileExtension) ? ParserInitialization.ExtensionToFileType[fileExtension] : FileType.DocumentFile,
                     Origin = Origin.CompressedFile.ToString()

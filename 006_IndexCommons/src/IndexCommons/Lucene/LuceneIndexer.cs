@@ -48,7 +48,7 @@ namespace IndexCommons.Lucene
 
         private LuceneWriterAccess PrepareLuceneIndex(string indexPath)
         {
-            Directory directory = FSDirectory.Open(indexPath);
+            FSDirectory directory = FSDirectory.Open(indexPath);
             var analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
             IndexWriterConfig indexConfig = new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer);
             var writer = new IndexWriter(directory, indexConfig);

@@ -89,6 +89,7 @@ public class AISettings
             GeminiModels = allModels.Gemini;
             AnthropicModels = allModels.Anthropic;
             OllamaModel = allModels.Ollama;
+            ChatCmd.Models.UpdateModels(GeminiModels, OpenAIModels, AnthropicModels, OllamaModel);
             return true;
         }
         return false;

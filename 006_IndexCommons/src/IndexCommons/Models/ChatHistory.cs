@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using static IndexCommons.Models.ChatCmd;
+using ChatCmd;
 
 namespace IndexCommons.Models
 {

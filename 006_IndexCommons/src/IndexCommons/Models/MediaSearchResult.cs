@@ -28,6 +28,6 @@ namespace IndexCommons.Models
         public Action<MediaSearchResult> PrepareData { get; set; }
         public Action<MediaSearchResult> PreparePresentation { get; set; }
 
-        public List<(string field, List<string> content)> RawExcerpts { get; set; }
+        public List<(string fieldName, List<string> excerpt)> RawExcerpts { get; set; }
     }
 }

@@ -18,11 +18,11 @@ namespace IndexCommons.Models
         }
 
         public int NumPages { get; private set; }
-        public (double width, double height)[] PageSize { get; private set; }
+        public (double Width, double Height)[] PageSize { get; private set; }
         public PDFiumCore.FpdfDocumentT Document { get; private set; }
         private IntPtr InternalBuffer { get; set; }
 
-        public PDFHandle(int numPages, PDFiumCore.FpdfDocumentT document, (double width, double height)[] pageSize, IntPtr internalBuffer)
+        public PDFHandle(int numPages, PDFiumCore.FpdfDocumentT document, (double Width, double Height)[] pageSize, IntPtr internalBuffer)
         {
             NumPages = numPages;
             Document = document;

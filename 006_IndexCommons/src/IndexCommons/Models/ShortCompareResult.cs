@@ -14,6 +14,7 @@ namespace IndexCommons.Models
             {"E", ComparisonResultType.Equal},
             {"D", ComparisonResultType.Deleted},
             {"A", ComparisonResultType.Added},
+            {"R", ComparisonResultType.Replaced},
             {"I", ComparisonResultType.Inserted}
         };
 
@@ -21,7 +22,7 @@ namespace IndexCommons.Models
         {
             {ComparisonResultType.Equal, "E"},
             {ComparisonResultType.Deleted, "D"},
-            {ComparisonResultType.Added, "A"},
+            {ComparisonResultType.Replaced, "R"},
             {ComparisonResultType.Inserted, "I"}
         };
 

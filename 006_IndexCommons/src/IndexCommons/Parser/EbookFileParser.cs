@@ -51,7 +51,7 @@ namespace IndexCommons.Parser
                         ParseResultFullDocument = string.Join(" ", resultsPerPage)
                     };
                     EpubMetadata? metadata = wordBook.EpubBook.Schema?.Package?.Metadata;
-                    List<string>? subjects = metadata?.Subjects;
+                    List<string>? subjects = metadata?.Subjects?.Select(x => x.Subject).ToList();
 
                     // A list is kept only when at least one value has text, but then all values
                     // are joined, blanks included.
@@ -82,9 +82,9 @@ namespace IndexCommons.Parser
                             result.Metadata["CreationDate"] = date;
                     }
 
-                    if (metadata?.Publishers != null && metadata?.Publishers.Where(x => !string.IsNullOrWhiteSpace(x)).Any() == true)
+                    if (metadata?.Publishers != null && metadata?.Publishers.Where(x => !string.IsNullOrWhiteSpace(x.Publisher)).Any() == true)
                     {
-                        result.Metadata["Publisher"] = string.Join(", ", metadata.Publishers);
+                        result.Metadata["Publisher"] = string.Join(", ", metadata.Publishers.Select(x => x.Publisher));
                     }
                     if (metadata?.Identifiers?.Where(x => !string.IsNullOrWhiteSpace(x.Identifier))?.Any() == true)
                     {
@@ -92,9 +92,9 @@ namespace IndexCommons.Parser
                         // can be empty even though the check passed.
                         result.Metadata["Identifier"] = string.Join(", ", metadata.Identifiers.Select(x => x.Identifier).Where(x => x.Length <= 20));
                     }
-                    if (metadata?.Rights != null && metadata?.Rights.Where(x => !string.IsNullOrWhiteSpace(x)).Any() == true)
+                    if (metadata?.Rights != null && metadata?.Rights.Where(x => !string.IsNullOrWhiteSpace(x.Rights)).Any() == true)
                     {
-                        result.Metadata["Rights"] = string.Join(", ", metadata.Rights);
+                        result.Metadata["Rights"] = string.Join(", ", metadata.Rights.Select(x => x.Rights));
                     }
                     if (metadata?.Contributors?.Where(x => !string.IsNullOrWhiteSpace(x.Contributor))?.Any() == true)
                     {

@@ -28,6 +28,50 @@ public class PDFFileParser : BaseDocumentParser, IFileParser
         }
         public override FileType FileParserType => FileType.PDF;
 
+        /// <summary>
+        /// Each page's text is PDFium's text of that page, so character offsets in it are PDFium
+        /// character indexes (the viewer's highlighting relies on it); the full text is the pages
+        /// joined by line breaks. A .pdf file with no text but with images is put on the
+        /// ImagePDFList so it can be offered for OCR. Returns null when the data is no PDF.
+        /// </summary>
+        public override FileParseResult ParseFile(byte[] data, string filename)
+        {
+            using (var handle = PDFAnalyzer.PreparePDF(data))
+            {
+                if (handle == null || handle.Document == null) return null;
+                var pages = new string[handle.NumPages];
+                bool hasImages = false;
+                lock (PDFHandle.PDFLock)
+                {
+                    for (int i = 0; i < handle.NumPages; i++)
+                    {
+                        var page = fpdfview.FPDF_LoadPage(handle.Document, i);
+                        var textPage = fpdf_text.FPDFTextLoadPage(page);
+                        int count = Math.Max(0, fpdf_text.FPDFTextCountChars(textPage));
+                        var buffer = new ushort[count + 1];
+                        if (count > 0) fpdf_text.FPDFTextGetText(textPage, 0, count, ref buffer[0]);
+                        pages[i] = new string(Array.ConvertAll(buffer[..count], x => (char)x));
+                        if (string.IsNullOrWhiteSpace(pages[i]) && !hasImages) hasImages = ContainsImages(page);
+                        fpdf_text.FPDFTextClosePage(textPage);
+                        fpdfview.FPDF_ClosePage(page);
+                    }
+                }
+                var result = new FileParseResult()
+                {
+                    ParseResultsPerPage = pages,
+                    ParseResultFullDocument = string.Join("\n", pages),
+                    Metadata = RetrieveMetadata(handle.Document)
+                };
+                // Word and PowerPoint files come here as converted PDFs under their own names; only real PDFs go to OCR.
+                if (hasImages && string.IsNullOrWhiteSpace(result.ParseResultFullDocument)
+                    && filename.EndsWith(".pdf", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    ImagePDFList.AddNew(filename);
+                }
+                return result;
+            }
+        }
+
         private static bool ContainsImages(FpdfPageT page)
         {
             uint areaWithImages = 0;

@@ -55,7 +55,7 @@ public class AICache
         File.Delete(filename);
     }
     
-    public (T?, string?) GetDataFromCache<T>(AIType type, string hash1, string hash2)
+    public (T? data, string? textinCache) GetDataFromCache<T>(AIType type, string hash1, string hash2)
     {
         // Filename should contain hash1 and hash2, but in a certain pattern.
         // This is complicated if not even a filename is given, thus we search for all filenames

@@ -151,11 +151,11 @@ public class EpubTextContentFile2
     {
     }
     
-    public EpubTextContentFile2(EpubTextContentFile c)
+    public EpubTextContentFile2(EpubLocalTextContentFile c)
     {
         this.Content = c.Content;
-        this.FileName = c.FileName;
-        this.FilePathInEpubArchive = c.FilePathInEpubArchive;
+        this.FileName = c.Key;
+        this.FilePathInEpubArchive = c.FilePath;
         this.ContentType = c.ContentType;
         this.ContentMimeType = c.ContentMimeType;
         // Anchors are filled only for split pages. Pages copied as they are get an empty set.

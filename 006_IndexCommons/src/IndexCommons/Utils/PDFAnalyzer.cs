@@ -52,8 +52,8 @@ namespace IndexCommons.Utils {
 
 
                 if (handle.NumPages <= 0) return new Point[] { };
-                double width = handle.PageSize[pageIndex].width;
-                double height = handle.PageSize[pageIndex].height;
+                double width = handle.PageSize[pageIndex].Width;
+                double height = handle.PageSize[pageIndex].Height;
                 List<Point> values = new List<Point>();
                 var counted = fpdf_text.FPDFTextCountChars(tp);
 
@@ -76,9 +76,90 @@ namespace IndexCommons.Utils {
                 var page = fpdfview.FPDF_LoadPage(handle.Document, pageIndex);
                 var tp = fpdf_text.FPDFTextLoadPage(page);
                 fpdf_text.FPDFTextGetText(tp, startCharIndex, endCharIndex - startCharIndex, ref buffer[0]);
+                fpdf_text.FPDFTextClosePage(tp);
+                fpdfview.FPDF_ClosePage(page);
                 return ConvertUintArrayToString(buffer);
 
             }
+        }
+
+        /// <summary>
+        /// Boxes of the characters startCharIndex (inclusive) to endCharIndex (exclusive) of the
+        /// page, touching neighbours merged into one box per line run, in displayed page
+        /// coordinates (origin bottom left, see PDFRenderer.TransformRectangle).
+        /// </summary>
+        public static Rectangle[] AnalyzePage(PDFHandle handle, int pageIndex, int startCharIndex, int endCharIndex) {
+            lock (PDFHandle.PDFLock) {
+                var page = fpdfview.FPDF_LoadPage(handle.Document, pageIndex);
+                var tp = fpdf_text.FPDFTextLoadPage(page);
+                var rotation = PDFRenderer.GetRotation(page);
+                var offset = PDFRenderer.GetCropOffset(page);
+                var end = Math.Min(endCharIndex, fpdf_text.FPDFTextCountChars(tp));
+                List<FS_RECTF_> runs = new List<FS_RECTF_>();
+                FS_RECTF_ last = null;
+                for (int i = Math.Max(0, startCharIndex); i < end; i++) {
+                    FS_RECTF_ box = new FS_RECTF_();
+                    if (fpdf_text.FPDFTextGetLooseCharBox(tp, i, box) == 0 || box.Right - box.Left <= 0 || box.Top - box.Bottom <= 0) continue;
+                    var run = runs.LastOrDefault();
+                    // Neighbours on one line share an edge, so their second-nearest corners are close.
+                    var limit = Math.Max(box.Top - box.Bottom, last == null ? 0 : last.Top - last.Bottom) * 0.5f;
+                    if (run != null && CalcRectDistancesSquare(last, box) <= limit * limit) {
+                        run.Left = Math.Min(run.Left, box.Left);
+                        run.Right = Math.Max(run.Right, box.Right);
+                        run.Top = Math.Max(run.Top, box.Top);
+                        run.Bottom = Math.Min(run.Bottom, box.Bottom);
+                    }
+                    else {
+                        runs.Add(new FS_RECTF_() { Left = box.Left, Right = box.Right, Top = box.Top, Bottom = box.Bottom });
+                    }
+                    last = box;
+                }
+                fpdf_text.FPDFTextClosePage(tp);
+                fpdfview.FPDF_ClosePage(page);
+                double width = handle.PageSize[pageIndex].Width;
+                double height = handle.PageSize[pageIndex].Height;
+                return runs.Select(r => PDFRenderer.TransformRectangle(CorrectOrientation(new Rectangle() { X = r.Left, Y = r.Bottom, Width = r.Right - r.Left, Height = r.Top - r.Bottom }), rotation, width, height, offset.cx, offset.cy)).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The page's annotations that carry a text (their /Contents), with their box in displayed
+        /// page coordinates like AnalyzePage.
+        /// </summary>
+        public static Annotation[] GetAnnotations(PDFHandle handle, int pageIndex) {
+            List<Annotation> result = new List<Annotation>();
+            lock (PDFHandle.PDFLock) {
+                var page = fpdfview.FPDF_LoadPage(handle.Document, pageIndex);
+                var rotation = PDFRenderer.GetRotation(page);
+                var offset = PDFRenderer.GetCropOffset(page);
+                double width = handle.PageSize[pageIndex].Width;
+                double height = handle.PageSize[pageIndex].Height;
+                int count = fpdf_annot.FPDFPageGetAnnotCount(page);
+                for (int i = 0; i < count; i++) {
+                    var annot = fpdf_annot.FPDFPageGetAnnot(page, i);
+                    if (annot == null) continue;
+                    var rect = new FS_RECTF_();
+                    uint bytes = fpdf_annot.FPDFAnnotGetStringValue(annot, "Contents", IntPtr.Zero, 0);
+                    if (bytes > 2 && fpdf_annot.FPDFAnnotGetRect(annot, rect) != 0) {
+                        ushort[] text = new ushort[bytes / 2];
+                        var pinned = GCHandle.Alloc(text, GCHandleType.Pinned);
+                        try {
+                            fpdf_annot.FPDFAnnotGetStringValue(annot, "Contents", pinned.AddrOfPinnedObject(), bytes);
+                        }
+                        finally {
+                            pinned.Free();
+                        }
+                        var box = CorrectOrientation(new Rectangle() { X = rect.Left, Y = rect.Bottom, Width = rect.Right - rect.Left, Height = rect.Top - rect.Bottom });
+                        result.Add(new Annotation() {
+                            Rect = PDFRenderer.TransformRectangle(box, rotation, width, height, offset.cx, offset.cy),
+                            Text = new string(text.TakeWhile(x => x != 0).Select(x => (char)x).ToArray())
+                        });
+                    }
+                    fpdf_annot.FPDFPageCloseAnnot(annot);
+                }
+                fpdfview.FPDF_ClosePage(page);
+            }
+            return result.ToArray();
         }
         private static Rectangle CorrectOrientation(Rectangle a) {
             Rectangle rec = new Rectangle(a);

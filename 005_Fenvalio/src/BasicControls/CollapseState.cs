@@ -1,0 +1,8 @@
+namespace Fenvalio.BasicControls
+{
+    public enum CollapseState
+    {
+        Collapsed,
+        Expanded
+    }
+}

@@ -1,0 +1,18 @@
+namespace IndexCommons.Models
+{
+    /// <summary>
+    /// Date range selected in the search filter.
+    /// </summary>
+    public enum DateSelectionMode
+    {
+        All,
+        None,
+        Selected,
+        Custom,
+        Week1,
+        Week2,
+        Month1,
+        Month6,
+        Year1
+    }
+}

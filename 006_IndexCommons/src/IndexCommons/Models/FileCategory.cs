@@ -1,0 +1,12 @@
+namespace IndexCommons.Models
+{
+    /// <summary>
+    /// The group a file format belongs to.
+    /// </summary>
+    public enum FileCategory
+    {
+        Document,
+        Media,
+        Compressed
+    }
+}

@@ -1,0 +1,69 @@
+using IndexCommons.Lucene;
+using IndexCommons.Models;
+using SharpCompress.Archives;
+using SharpCompress.Archives.SevenZip;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace IndexCommons.Parser
+{
+    /// <summary>
+    /// Reads 7z archives, which need the archive file on disk, and sends each file entry on to the
+    /// analyser as a document of its own.
+    /// </summary>
+    public class SevenZipFileParser : IFileParser
+    {
+        public IndexType ParserIndexType => IndexType.SevenZip;
+        public FileType FileParserType => FileType.Compressed;
+        public ApplicationType ApplicationType => ApplicationType.Default;
+
+        /// <summary>
+        /// Returns the entry named by the first segments of relativeName (as a stream held in
+        /// memory), the matched segment and the remaining segments, for nested archives.
+        /// </summary>
+        public (Stream?, string, string[]) OpenFileStream(string archiveName, string[] relativeName)
+        {
+            using (var archive = SevenZipArchive.Open(archiveName))
+            {
+                for (int idx = 0; idx < relativeName.Length; idx++)
+                {
+                    string name = Path.Combine(relativeName.Take(idx + 1).ToArray()).Replace(Path.DirectorySeparatorChar, '/');
+                    var entry = archive.Entries.FirstOrDefault(x => !x.IsDirectory && string.Equals(x.Key, name, StringComparison.InvariantCultureIgnoreCase));
+                    if (entry != null)
+                    {
+                        var memstr = new MemoryStream();
+                        using (var entryStream = entry.OpenEntryStream()) entryStream.CopyTo(memstr);
+                        memstr.Position = 0;
+                        return (memstr, relativeName[idx], relativeName.Skip(idx + 1).ToArray());
+                    }
+                }
+            }
+            return (null, "", new string[0]);
+        }
+
+        public void ParseFile(string filename)
+        {
+            FileAnalyzer analyzer = ParserInitialization.Init();
+            using (var archive = SevenZipArchive.Open(filename))
+            {
+                foreach (var entry in archive.Entries.Where(x => !x.IsDirectory))
+                {
+                    try
+                    {
+                        var fullname = Path.Combine(filename, entry.Key.Replace('/', Path.DirectorySeparatorChar));
+                        using (var memstr = new MemoryStream())
+                        {
+                            using (var entryStream = entry.OpenEntryStream()) entryStream.CopyTo(memstr);
+                            analyzer.AnalyseDocument(fullname, true, memstr, Origin.CompressedFile, entry.CreatedTime ?? new DateTime(1900, 1, 1), entry.LastModifiedTime ?? new DateTime(1900, 1, 1), memstr.Length);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using IndexCommons.Lucene;
+using IndexCommons.Models;
+using Lucene.Net.Analysis.Standard;
+using Lucene.Net.Documents;
+using Lucene.Net.Index;
+using Lucene.Net.Search;
+using Lucene.Net.Store;
+using Lucene.Net.Util;
+using Xunit;
+
+namespace IndexCommons.Tests;
+
+public class SettingsAndQueryTests
+{
+    [Fact]
+    public void SettingsAreSavedAndLoadedBack()
+    {
+        var settings = Settings.Load();
+        Assert.Equal(Path.Combine(TestEnvironment.AppData, "Fenvalio"), settings.IndexBasePath);
+        settings.FoldersToIndex = new List<FolderWithSettings> { new FolderWithSettings("/data/books") };
+        settings.NumberOfSearchResultsPerPage = 25;
+        settings.Save();
+
+        var loaded = Settings.Load();
+        Assert.Equal("/data/books", Assert.Single(loaded.FoldersToIndex).Folder);
+        Assert.Equal(25, loaded.NumberOfSearchResultsPerPage);
+    }
+
+    [Fact]
+    public void AdvancedQueryFindsTheRightDocument()
+    {
+        using var directory = new RAMDirectory();
+        using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48))))
+        {
+            foreach (var (id, text) in new[] { ("a", "the quick brown fox"), ("b", "the lazy brown dog") })
+                writer.AddDocument(new Document { new StringField("id", id, Field.Store.YES), new TextField("fullcontent", text, Field.Store.NO) });
+        }
+        var query = new CustomQueryParser().ParseQuery("brown AND -dog");
+        using var reader = DirectoryReader.Open(directory);
+        var hits = new IndexSearcher(reader).Search(query, 10).ScoreDocs;
+        Assert.Equal("a", reader.Document(Assert.Single(hits).Doc).Get("id"));
+    }
+
+    [Fact]
+    public void UnclosedBracketGivesItsErrorCodeAndText()
+    {
+        var ex = Assert.Throws<QueryParseException>(() => new CustomQueryParser().ParseQuery("(brown fox"));
+        Assert.Equal(QueryParseErrorCode.BracketNotClosed, ex.ErrorCode);
+        Assert.Equal(Resources.ParseQuery.ResourceManager.GetString("ParseQuery_BracketNotClosed"), ex.Message);
+    }
+}

@@ -1,0 +1,23 @@
+using System.Runtime.CompilerServices;
+
+namespace IndexCommons.Tests;
+
+/// <summary>
+/// Plays the installer: the registry stand-in reads HKLM\Software\Fenvalio from files under
+/// $FENVALIO_REGISTRY, and AppData points at a fresh folder for this test run.
+/// </summary>
+public static class TestEnvironment
+{
+    public static string Root { get; } = Path.Combine(Path.GetTempPath(), "fenvalio-tests-" + Guid.NewGuid().ToString("N"));
+    public static string AppData => Path.Combine(Root, "AppData");
+
+    [ModuleInitializer]
+    public static void Init()
+    {
+        var key = Path.Combine(Root, "registry", "HKLM", "Software", "Fenvalio");
+        Directory.CreateDirectory(key);
+        Directory.CreateDirectory(AppData);
+        File.WriteAllText(Path.Combine(key, "AppData"), AppData);
+        Environment.SetEnvironmentVariable("FENVALIO_REGISTRY", Path.Combine(Root, "registry"));
+    }
+}
