@@ -20,7 +20,7 @@ namespace IndexWorkerService
 {
     public class Worker : BackgroundService, IReindex, ILog
     {
-        public class FenvalioNamedPipeServerStreamFactory : INamedPipeServerStreamFactory
+        public class FenvalioNamedPipeServerStreamFactory // ServiceWire 5.5.4 NpHost takes no pipe stream factory
         {
             public System.IO.Pipes.NamedPipeServerStream Create(string pipeName, System.IO.Pipes.PipeDirection direction, int maxNumberOfServerInstances, System.IO.Pipes.PipeTransmissionMode transmissionMode, System.IO.Pipes.PipeOptions options, int inBufferSize, int outBufferSize)
             {
@@ -35,10 +35,10 @@ namespace IndexWorkerService
         private readonly ILogger<Worker> _logger;
 
 
-        const int MaxMessagesToBuffer = 50;
+        internal const int MaxMessagesToBuffer = 50;
         const string IndexPipeName = "LuceneIndexPipeline";
 
-        MessagePipeNamedPipeServer Server;
+        NpHost Server;
 
         private Settings lastSettings = Settings.Load();
         private bool restartFileSystemWatcher = false;
@@ -70,6 +70,7 @@ namespace IndexWorkerService
         public int NumberOfIndexerCurrentlyRunning { get; private set; }
         public long MemoryAvailableForIndexers { get; private set; }
         public double WaitTimeForNextMessage { get; private set; }
+        internal LuceneIndexer LuceneIndex { get; private set; }
 
         private void HandleMessage(string message)
         {
@@ -109,14 +110,14 @@ namespace IndexWorkerService
             Settings settings = Settings.Load();
             Directory.CreateDirectory(settings.IndexBasePath);
             var luceneSearcher = ParserInitialization.GetLuceneSearcher(settings);
-            LuceneIndexer luceneIndex = new LuceneIndexer(settings.IndexBasePath, luceneSearcher, stoppingToken);
+            LuceneIndexer luceneIndex = LuceneIndex = new LuceneIndexer(settings.IndexBasePath, luceneSearcher, stoppingToken);
             luceneIndex.InitializeFolders();
             Stats stats = new Stats();
             new SettingsStorage<IndexState>().SetFileAccessToEverybody();
             new SettingsStorage<Settings>().SetFileAccessToEverybody();
 
            
-                NpHost host = new NpHost(IndexPipeName, this, null, null, null, new FenvalioNamedPipeServerStreamFactory());
+                NpHost host = new NpHost(IndexPipeName, this, stats);
                 host.AddService<IFileIndexer>(luceneIndex);
                 host.AddService<ILogging>(new Logging());
                 host.AddService<IReindex>(this);
@@ -197,11 +198,21 @@ namespace IndexWorkerService
                 }
                 else
                 {
-                    CurrentCPULoad = 80;
+                    CurrentCPULoad = CpuLoadFromProcStat() ?? 80;
                 }
                 cnt++;
                 Thread.Sleep(1000);
             }
+        }
+
+        private (long idle, long total) lastCpuTimes;
+        // Where there is no PerformanceCounter (Linux) the load comes from the CPU times in /proc/stat.
+        private float? CpuLoadFromProcStat()
+        {
+            if (!File.Exists("/proc/stat")) return null;
+            var times = File.ReadLines("/proc/stat").First().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(long.Parse).ToArray();
+            (long idle, long total) last = lastCpuTimes, now = lastCpuTimes = (times[3] + times[4], times.Sum());
+            return now.total > last.total ? 100f * (1 - (float)(now.idle - last.idle) / (now.total - last.total)) : null;
         }
 
         private static int NumberOfIndexerRunning()
@@ -711,7 +722,7 @@ namespace IndexWorkerService
                                     allAvailableFiles.Add(zipFile);
                                 }
                             }
-                            foundFiles = foundFiles.Where(x => !allAvailableFiles.Contains(x.Replace('/', '\\'))).ToArray();
+                            foundFiles = foundFiles.Where(x => !allAvailableFiles.Contains(x.Replace('/', Path.DirectorySeparatorChar))).ToArray();
                             while (foundFiles.Any())
                             {
                                 var foundFilesPacket = foundFiles.Take(filesCountPerCycle).ToArray();

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using static Fenvalio.Helper.SearchResultIconSelector;
 using TextBlock = System.Windows.Controls.TextBlock;
 
 namespace Fenvalio

@@ -500,7 +500,7 @@ public partial class PDFResultViewerNew
             {
                 // Lock against RefineAllPositions and SetResult, which read or replace this table
                 // on other threads.
-                SearchResultsPerPage[1] = ParserInitialization.GetLuceneSearcher().SearchLuceneDocumentForPDF(Document, e.Text, null, true);
+                SearchResultsPerPage[1] = ParserInitialization.GetLuceneSearcher().GetSearchResultsForDocumentWithOffsets(Document, e.Text, null, true);
             }
             // An empty result is only an error for a non-blank term; a blank term clears the find
             // highlights instead.
@@ -1056,7 +1056,7 @@ public partial class PDFResultViewerNew
                     // Slot 0 holds hits for the main search term and slot 1 holds hits for the
                     // extra find term; every index of 0 or 1 elsewhere refers to this layout.
                     SearchResultsPerPage = new Dictionary<int, LuceneSearcher.PageAndOffsetInformation[]>[2];
-                    SearchResultsPerPage[0] = lsn.SearchLuceneDocumentForPDF(document, searchterm, docNum, true);
+                    SearchResultsPerPage[0] = lsn.GetSearchResultsForDocumentWithOffsets(document, searchterm, docNum, true);
                     SearchResultsPerPage[1] = new Dictionary<int, LuceneSearcher.PageAndOffsetInformation[]>();
                 }
                 // The page grid, navigation and tabs are built on the UI thread; Render priority

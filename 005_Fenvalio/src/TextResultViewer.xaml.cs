@@ -386,7 +386,7 @@ namespace Fenvalio {
                     Settings aaset = Settings.Load();
                     var searcher = ParserInitialization.GetLuceneSearcher(aaset);
                     Document = searcher.GetDocumentByIndexAndId(type, documentid);
-                    TextBlock[] blocks = searcher.AllResult(IndexType.Unknown, documentid, currentSearchTerm, docNum);
+                    TextBlock[] blocks = searcher.AllResult(type, documentid, currentSearchTerm, docNum);
                     DocNum = Document.DocNum;
                     TabControl.SelectedItem = TabDocuments;
                     SetResult(Document.FullPath, blocks);

@@ -406,7 +406,7 @@ namespace Fenvalio
             {
                 try
                 {
-                    SearchResultsPerPage[1] = ParserInitialization.GetLuceneSearcher().SearchDocumentInIndex(Document, e.Text);
+                    SearchResultsPerPage[1] = ParserInitialization.GetLuceneSearcher().GetSearchResultsForDocumentWithOffsets(Document, e.Text);
                     Navigation.ClearFindTextBoxError();
                     var cnt2 = SearchResultsPerPage[1].Count();
                     Navigation.SetNumSearchResults(cnt2);
@@ -667,7 +667,7 @@ namespace Fenvalio
                         Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.First | ResultNavigation.NavigationGroup.Second | ResultNavigation.NavigationGroup.Third | ResultNavigation.NavigationGroup.LastTwo | ResultNavigation.NavigationGroup.AI;
                     }
                     SearchResultsPerPage = new Dictionary<int, LuceneSearcher.PageAndOffsetInformation[]>[2];
-                    this.SearchResultsPerPage[0] = lsn.SearchDocumentInIndex(document, currentSearchTerm, docNum);
+                    this.SearchResultsPerPage[0] = lsn.GetSearchResultsForDocumentWithOffsets(document, currentSearchTerm, docNum);
                     this.SearchResultsPerPage[1] = new Dictionary<int, LuceneSearcher.PageAndOffsetInformation[]>();
 
                     var aicache = new AICache(aaset);

@@ -172,7 +172,7 @@ namespace PDFiumCore
         public static int FPDFTextGetText(FpdfTextpageT? textPage, int startIndex, int count, ref ushort result) => GetText(PdfiumHandle.Ptr(textPage), startIndex, count, ref result);
     }
 
-    public static class fpdf_edit
+    public static partial class fpdf_edit
     {
         private const string Lib = "pdfium";
 

@@ -1,5 +1,7 @@
 using System.Runtime.CompilerServices;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace IndexCommons.Tests;
 
 /// <summary>

@@ -12,6 +12,8 @@ using IndexCommons.Models;
 using System.Windows.Data;
 using System.Windows.Automation;
 using System.Windows.Controls.Primitives;
+using TextBlock = System.Windows.Controls.TextBlock;
+using Settings = IndexCommons.Models.Settings;
 
 namespace Fenvalio.BasicControls;
 
@@ -512,6 +514,6 @@ public partial class DropDownPopUp : UserControl
     /// <summary>
     /// Default size of the delete icon is 16.
     /// </summary>
-    public static readonly DependencyProperty ButtonWidthAndHeightProperty = DependencyProperty.Register("TrashCanDropDownWidthAndHeight", typeof(double), typeof(ExternalLink),
+    public static readonly DependencyProperty ButtonWidthAndHeightProperty = DependencyProperty.Register("TrashCanDropDownWidthAndHeight", typeof(double), typeof(DropDownPopUp),
     new PropertyMetadata(16.0));
 }

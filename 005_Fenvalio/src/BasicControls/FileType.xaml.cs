@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using IndexCommons.Models;
 using Fenvalio.Helper;
 using Fenvalio.Properties;
+using Settings = IndexCommons.Models.Settings;
 
 namespace Fenvalio.BasicControls
 {

@@ -676,7 +676,7 @@ namespace IndexCommons.Lucene
 
         }
 
-        public TextBlock[] AllResult(IndexType type, string internalid, string searchTerm, int? docNum, CancellationToken token)
+        public TextBlock[] AllResult(IndexType type, string internalid, string searchTerm, int? docNum, CancellationToken token = default)
         {
             using (var access = GetSearcher(type))
             {
@@ -729,7 +729,7 @@ namespace IndexCommons.Lucene
         /// If mapping fails on the first try, the cached comparison is dropped and the method runs
         /// once more with firstTry false, recomputing the comparison; a second failure is rethrown.
         /// </summary>
-        public Dictionary<int, PageAndOffsetInformation[]> aaa(IndexedTextInformation document, string searchterm, int? docNum, bool firstTry = true)
+        public Dictionary<int, PageAndOffsetInformation[]> GetSearchResultsForDocumentWithOffsets(IndexedTextInformation document, string searchterm, int? docNum = null, bool firstTry = true)
         {
             // Only the part after the last separator is used as the content to search, so any
             // prefix that is joined to it with this separator does not shift the offsets.
@@ -877,7 +877,7 @@ namespace IndexCommons.Lucene
                 if (firstTry)
                 {
                     CompareResultCache.DeleteResultFromCache(document.FullPathHashCode);
-                    return aaa(document, searchterm, docNum, false);
+                    return GetSearchResultsForDocumentWithOffsets(document, searchterm, docNum, false);
                 }
                 throw;
             }
@@ -920,7 +920,7 @@ namespace IndexCommons.Lucene
         /// Splits text into Normal and Result blocks for display. When docNum is set or the term is
         /// blank, nothing is highlighted and the whole text comes back as one Normal block.
         /// </summary>
-        public TextBlock[] AllResult(string text, string searchTerm, int? docNum)
+        public TextBlock[] AllResult(string text, string searchTerm, int? docNum = null)
         {
             if (String.IsNullOrWhiteSpace(searchTerm) || docNum != null)
             {

@@ -69,7 +69,7 @@ public class ParserInitialization
         }
 
 
-        public static (FormatConfig[] extraFormats, FormatConfig[] formats) GetNormalAndExtraFormats()
+        public static (FormatConfig[] formats, FormatConfig[] extraFormats) GetNormalAndExtraFormats()
         {
             var integrated = CreateIntegratedFormats(out _);
             var settings = Settings.Load();
@@ -82,8 +82,8 @@ public class ParserInitialization
             var formats = settings.FormatConfig.Where(x => !existingFormats.Contains(x.Extension));
             var extraFormats = settings.FormatConfig.Where(x => existingFormats.Contains(x.Extension));
 
-            // The tuple is declared as (extraFormats, formats), yet the first item holds formats
-            // that overlap the built-in set; callers must read by position, not by name.
+            // The first item holds the configured formats that have a built-in parser, the second
+            // the extra ones.
             return (extraFormats.ToArray(), formats.ToArray());
         }
 
@@ -166,9 +166,7 @@ public class ParserInitialization
             integrated.Add("dsf", audioParser); integrated.Add("flac", audioParser); integrated.Add("m4a", audioParser); integrated.Add("m4b", audioParser); integrated.Add("mp3", audioParser);
             integrated.Add("mpc", audioParser); integrated.Add("mpp", audioParser); integrated.Add("ogg", audioParser); integrated.Add("oga", audioParser); integrated.Add("wav", audioParser);
             integrated.Add("wma", audioParser); integrated.Add("wv", audioParser);
-            // "webm" goes to the image parser here, while ExtensionToFileType maps it to Video, so
-            // the two tables disagree for this extension.
-            integrated.Add("webm", imageParser); integrated.Add("bmp", imageParser);
+            integrated.Add("webm", videoParser); integrated.Add("bmp", imageParser);
             integrated.Add("gif", imageParser); integrated.Add("jpg", imageParser); integrated.Add("pbm", imageParser); integrated.Add("pgm", imageParser); integrated.Add("ppm", imageParser);
             integrated.Add("pnm", imageParser); integrated.Add("pcx", imageParser); integrated.Add("png", imageParser); integrated.Add("tiff", imageParser); integrated.Add("dng", imageParser);
             integrated.Add("eps", rawImageParser); integrated.Add("heic", rawImageParser); integrated.Add("psd", rawImageParser); integrated.Add("webp", rawImageParser); integrated.Add("arw", rawImageParser);

@@ -153,7 +153,7 @@ namespace IndexCommons.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The character '{0}' is not allowed in a search.
+        ///   Looks up a localized string similar to The search contains a character that is not allowed.
         /// </summary>
         internal static string ParseQuery_InvalidCharacterInSearch {
             get {

@@ -67,8 +67,9 @@ public class FileWatcher : IDisposable
 
     private bool ShallBeIgnored(string path)
     {
-        // Ignore folders match as case-insensitive path prefixes, so "C:\a" also covers "C:\ab".
-        if (IgnoreFolders.Any(x => path.StartsWith(x, StringComparison.InvariantCultureIgnoreCase))) return true;
+        // Ignore folders match as case-insensitive path prefixes, so "C:\a" also covers "C:\ab"; an
+        // empty entry (a special folder this system lacks) ignores nothing.
+        if (IgnoreFolders.Any(x => !string.IsNullOrEmpty(x) && path.StartsWith(x, StringComparison.InvariantCultureIgnoreCase))) return true;
         // Paths the chooser rejects are ignored too. This check runs on folder paths as well as
         // file paths.
         if (FileChooser.Invoke(path) == false) return true;

@@ -1,0 +1,4 @@
+namespace IndexWorkerService
+{
+    public enum IndexMode { Create, AddOrUpdate, DeleteFromDocument, DeleteFromMedia, DeleteFromCompressed }
+}
