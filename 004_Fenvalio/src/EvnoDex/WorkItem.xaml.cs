@@ -9,6 +9,7 @@ using System.Windows.Media;
 using IndexCommons.Models;
 using Fenvalio;
 using Fenvalio.Helper;
+using TextBlock = System.Windows.Controls.TextBlock;
 
 namespace EvnoDex
 {
