@@ -37,7 +37,8 @@ public class AddOCRToPDFTests : IDisposable
         Assert.DoesNotContain("tulips", pages[0]);
         Assert.Contains("tulips", pages[1]);
         Assert.Contains("gardener", pages[1]);
-        File.Copy(output, "/tmp/ocr-out.pdf", true); File.Copy(input, "/tmp/ocr-in.pdf", true);
+        // The two page pictures stay, and the recognition's own copies of them are not added.
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Count(System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(output)), "/DCTDecode"));
     }
 
     [Fact]
