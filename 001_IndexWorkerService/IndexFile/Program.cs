@@ -1,11 +1,10 @@
 using IndexCommons.Parser;
 using System.Text;
-using IndexCommons.Utils;
-using ServiceWire.NamedPipes;
 
 // IndexFile <file with one path a line> <IndexMode>: started by the indexing service for one batch.
 // Each path is written to stdout before it is parsed, so the service knows the file at fault when it
-// has to end this program; the results go to the service over its pipe.
+// has to end this program; the results go to the service over its pipe, errors to stderr (the
+// service's log).
 Console.OutputEncoding = Encoding.UTF8;
 var analyzer = ParserInitialization.Init();
 bool forceIndex = args[1] == "Create";
@@ -15,7 +14,6 @@ foreach (var file in File.ReadAllLines(args[0]))
     try { analyzer.AnalyseDocument(file, forceIndex); }
     catch (Exception ex)
     {
-        using var log = new NpClient<ILogging>(new NpEndPoint("LuceneIndexPipeline"));
-        log.Proxy.Error("IndexFile", null, file + ": " + ex);
+        Console.Error.WriteLine(file + ": " + ex.Message);
     }
 }

@@ -86,13 +86,17 @@ namespace IndexWorkerService
                 var startInfo = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "IndexFile.exe" : "IndexFile"), new[] { listFile, mode.ToString() })
                 {
                     RedirectStandardOutput = true,
+                    RedirectStandardError = true,
                     StandardOutputEncoding = Encoding.UTF8,
+                    StandardErrorEncoding = Encoding.UTF8,
                     UseShellExecute = false,
                     CreateNoWindow = true,
                 };
                 using var process = Process.Start(startInfo)!;
                 process.OutputDataReceived += (_, e) => { if (e.Data != null) current = e.Data; };
+                process.ErrorDataReceived += (_, e) => { if (e.Data != null) Serilog.Log.Warning("IndexFile: {Message}", e.Data); };
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 var stopAt = DateTime.Now.AddMinutes(settings.MaxDurationOnIndexingInMinutes);
                 while (!process.WaitForExit(500))
                 {

@@ -21,5 +21,8 @@ public static class TestEnvironment
         Directory.CreateDirectory(AppData);
         File.WriteAllText(Path.Combine(key, "AppData"), AppData);
         Environment.SetEnvironmentVariable("FENVALIO_REGISTRY", Path.Combine(Root, "registry"));
+        // The pipe of the indexing service is a socket in the temp folder: one per test run.
+        Directory.CreateDirectory(Path.Combine(Root, "tmp"));
+        Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Root, "tmp"));
     }
 }

@@ -374,7 +374,7 @@ namespace IndexCommons.Lucene
                                             using (var stream2 = reader.OpenEntryStream())
                                             {
                                                 var newFilenames = GetAllFilesFromArchive(stream2, filename, subname, useFilename, parsers, token);
-                                                var tmp = newFilenames.Select(x => Path.Combine(basePath, x).Replace('/', '\\'));
+                                                var tmp = newFilenames.Select(x => Path.Combine(basePath, x).Replace('/', Path.DirectorySeparatorChar));
                                                 result.AddRange(tmp);
                                             }
 
@@ -383,7 +383,7 @@ namespace IndexCommons.Lucene
                                         {
                                             if (useFilename(subname))
                                             {
-                                                result.Add(subname.Replace('/', '\\'));
+                                                result.Add(subname.Replace('/', Path.DirectorySeparatorChar));
                                             }
                                         }
                                     }
@@ -413,7 +413,7 @@ namespace IndexCommons.Lucene
                                     using (var stream2 = entry.OpenEntryStream())
                                     {
                                         var newFilenames = GetAllFilesFromArchive(stream2, filename, subname, useFilename, parsers, token);
-                                        var tmp = newFilenames.Select(x => Path.Combine(basePath, x).Replace('/', '\\'));
+                                        var tmp = newFilenames.Select(x => Path.Combine(basePath, x).Replace('/', Path.DirectorySeparatorChar));
                                         result.AddRange(tmp);
                                     }
 
@@ -422,7 +422,7 @@ namespace IndexCommons.Lucene
                                 {
                                     if (useFilename(subname))
                                     {
-                                        result.Add(subname.Replace('/', '\\'));
+                                        result.Add(subname.Replace('/', Path.DirectorySeparatorChar));
                                     }
                                 }
                             }

@@ -130,6 +130,7 @@ namespace IndexCommons.Parser
                                             memstr.Write(buffer, 0, bufsize);
                                     }
                                     memstr.Flush();
+                                    memstr.Position = 0;
                                     // Missing entry timestamps fall back to 1 Jan 1900. The length
                                     // passed in is the number of bytes actually read, not the
                                     // entry's declared size.

@@ -33,14 +33,13 @@ namespace IndexCommons.Parser
                 // This sets a process-wide static flag on HtmlEntity, so it affects every caller
                 // in the process and not just this parser.
                 HtmlEntity.UseWebUtility = true;
-                // A document without a head element makes header null, and the next line throws
-                // into the catch, returning null.
+                // A document without a head element has no title and no metadata.
                 var header = doc.DocumentNode.SelectSingleNode("//head");
 
-                var title = HtmlEntity.DeEntitize(header.ChildNodes.FirstOrDefault(x => x.Name == "title")?.InnerText ?? "").Trim();
+                var title = HtmlEntity.DeEntitize(header?.ChildNodes.FirstOrDefault(x => x.Name == "title")?.InnerText ?? "").Trim();
 
 
-                var metadata = header.ChildNodes.Where(x => x.Name == "meta");
+                var metadata = header?.ChildNodes.Where(x => x.Name == "meta") ?? Enumerable.Empty<HtmlNode>();
                 var validProps = metadata.Where(x => x.Attributes.Any(y => y.Name == "name") && x.Attributes.Any(y => y.Name == "content"));
 
                 // Meta names are case-sensitive keys here, so only lowercase "author", "keywords"

@@ -56,6 +56,7 @@ namespace IndexCommons.Parser
                         using (var memstr = new MemoryStream())
                         {
                             using (var entryStream = entry.OpenEntryStream()) entryStream.CopyTo(memstr);
+                            memstr.Position = 0;
                             analyzer.AnalyseDocument(fullname, true, memstr, Origin.CompressedFile, entry.CreatedTime ?? new DateTime(1900, 1, 1), entry.LastModifiedTime ?? new DateTime(1900, 1, 1), memstr.Length);
                         }
                     }
