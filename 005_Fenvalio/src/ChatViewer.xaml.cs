@@ -16,9 +16,9 @@ using Fenvalio.Icons;
 using Fenvalio.Properties;
 using Fenvalio.Helper;
 using ChatCmd;
-using Fenvalio.Viewers;
 using IndexCommons.Indexer.ChatHelper;
 using IndexCommons.Models;
+using Chat = ChatCmd.Chat;
 
 
 

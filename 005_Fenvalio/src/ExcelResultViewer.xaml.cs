@@ -88,7 +88,7 @@ namespace Fenvalio
       FindRestoreShapes = new ShapeRestoreInformation[0];
       FindRestoreCells = new CellRestoreInformation[0];
 
-      Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ExcelAndFileInformation;
+      Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ResultNavigation | ResultNavigation.NavigationGroup.ZoomInOut | ResultNavigation.NavigationGroup.FindInDocument | ResultNavigation.NavigationGroup.CopyText;
       Navigation.SimilaritySearchClicked += new RoutedEventHandler(this.Navigation_SimilaritySearchClicked);
       Logger.Debug("ExcelResultViewer:ExcelResultViewer:Done");
     }
@@ -666,7 +666,7 @@ namespace Fenvalio
         ProgressCircle.ClearProgressStates();
         ProgressCircle.Init(this.CurrentGuid, true);
 
-        ProgressCircle.Show(this.CurrentGuid);
+        ProgressCircle.SetProgressStatusStarted(this.CurrentGuid);
         this.Visibility = Visibility.Visible;
 
         // The previous temp clone and its stream are released before opening the next file.
@@ -776,7 +776,7 @@ namespace Fenvalio
                 }
                 catch
                 {
-                  ProgressCircle.Hide(this.CurrentGuid);
+                  ProgressCircle.SetProgressStatusFinished(this.CurrentGuid);
                   this.ShowNoPreviewAvailable(NoPreviewType.Doc);
                 }
 
@@ -787,7 +787,7 @@ namespace Fenvalio
                 }
                 catch
                 {
-                  ProgressCircle.Hide(this.CurrentGuid);
+                  ProgressCircle.SetProgressStatusFinished(this.CurrentGuid);
                   this.ShowNoPreviewAvailable(NoPreviewType.Meta);
                 }
 
@@ -1063,7 +1063,7 @@ namespace Fenvalio
         this.ShowNoPreviewAvailable(NoPreviewType.Doc);
       }
 
-      ProgressCircle.Hide(id);
+      ProgressCircle.SetProgressStatusFinished(id);
     }
 
     /// <summary>

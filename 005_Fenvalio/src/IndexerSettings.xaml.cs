@@ -86,7 +86,7 @@ namespace Fenvalio
                         try
                         {
                             using (var client = new NpClient<IndexWorkerService.IReindex>(
-                                    new NpEndPoint(IndexPipeName, 2500), null, null, null, null))
+                                    new NpEndPoint(IndexPipeName, 2500)))
                             {
                                 isReindexing = client.Proxy.IsReindexing;
                             }
@@ -227,7 +227,7 @@ namespace Fenvalio
         private void ReindexSmall(object sender, RoutedEventArgs e)
         {
             using (var client = new NpClient<IndexWorkerService.IReindex>(
-                    new NpEndPoint(IndexPipeName, 2500), null, null, null, null))
+                    new NpEndPoint(IndexPipeName, 2500)))
             { 
                 client.Proxy.ReindexFiles(false);
             }
@@ -236,7 +236,7 @@ namespace Fenvalio
         private void ReindexLarge(object sender, RoutedEventArgs e)
         {
             using (var client = new NpClient<IndexWorkerService.IReindex>(
-                    new NpEndPoint(IndexPipeName, 2500), null, null, null, null))
+                    new NpEndPoint(IndexPipeName, 2500)))
             {
                 client.Proxy.ReindexFiles(true);
             }

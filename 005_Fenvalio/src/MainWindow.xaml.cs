@@ -33,7 +33,7 @@ using Syncfusion.Windows.Tools.Controls;
 using Fenvalio.BasicControls;
 using Fenvalio.Helper;
 using Fenvalio.Icons;
-using Fenvalio.CustomControlsExtended;
+using Settings = IndexCommons.Models.Settings;
 using Fenvalio.SettingWindows;
 
 namespace Fenvalio
@@ -1457,9 +1457,9 @@ namespace Fenvalio
             this.SearchTerm.IsEnabled = searchEnabled;
             this.InitialSearchTerm.IsEnabled = searchEnabled;
             if (searchEnabled)
-                ProgressCircle.Stop(id);
+                ProgressCircle.SetProgressStatusFinished(id);
             else
-                ProgressCircle.Start(id);
+                ProgressCircle.SetProgressStatusStarted(id);
         }
         /// <summary>
         /// Starts a fresh search. Both result tabs are cleared and hidden, the two finished events
@@ -1584,7 +1584,7 @@ namespace Fenvalio
             var options = GetCurrentOptions();
             var settings = Settings.Load();
             var defaultField = settings.ShowSearchFieldSelector ? settings.DefaultSearchField : (DefaultSearchField?)null;
-            FillSearchResultsDocuments(1, TabDocuments.IsSelected, true, options, defaultField: defaultField, docNum: docNum);
+            FillSearchResultsDocuments(1, TabDocuments.IsSelected, true, options, field: defaultField, docNum: docNum);
         }
 
         string CurrentSearchTerm { get; set; }

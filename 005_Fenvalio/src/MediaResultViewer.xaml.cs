@@ -78,7 +78,7 @@ namespace Fenvalio
             var guid = Guid.NewGuid();
             ProgressCircle.ClearProgressStates();
             ProgressCircle.Init(guid, true);
-            ProgressCircle.StartAnimation(guid);
+            ProgressCircle.SetProgressStatusStarted(guid);
 
             /* show control */
             Visibility = Visibility.Visible;
@@ -168,7 +168,7 @@ namespace Fenvalio
 
                     // Stops the spinner on both success and failure. The cover task does not touch
                     // it, so it can stop while the cover is still loading.
-                    ProgressCircle.StopAnimation(guid);
+                    ProgressCircle.SetProgressStatusFinished(guid);
                     TabMetadataColor.Background = Metadata.HasSearchResults ? Brushes.Yellow : Brushes.Transparent;
                 }, DispatcherPriority.Render);
             });

@@ -106,7 +106,7 @@ namespace Fenvalio
 
 			this.TabMetadataText.Inlines.Add(new Run(Fenvalio.Properties.Resources.Resources_Metadata));
 			this.TabPreviewText.Inlines.Add(new Run(Fenvalio.Properties.Resources.Resources_Preview));
-			this.Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.PreviousNext | ResultNavigation.NavigationGroup.Zoom | ResultNavigation.NavigationGroup.PageNumber | ResultNavigation.NavigationGroup.NavigationSelection | ResultNavigation.NavigationGroup.Find;
+			this.Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ResultNavigation | ResultNavigation.NavigationGroup.ZoomInOut | ResultNavigation.NavigationGroup.PageNumbers | ResultNavigation.NavigationGroup.MovementSelection | ResultNavigation.NavigationGroup.FindInDocument;
 		}
 
         #endregion
@@ -410,7 +410,7 @@ namespace Fenvalio
             this.ProgressCircle.ClearProgressStates();
             this.ProgressCircle.Init(CurrentGuid, true);
 
-            ProgressCircle.CalculationStarted(CurrentGuid);
+            ProgressCircle.SetProgressStatusStarted(CurrentGuid);
             this.Visibility = Visibility.Visible;
 
             // Loads off the UI thread. UI changes are then marshalled through the Dispatcher.
@@ -464,7 +464,7 @@ namespace Fenvalio
                             {
                                 this.ShowNoPreviewAvailable(NoPreviewType.Doc);
                             }
-                            ProgressCircle.CalculationEnded(CurrentGuid);
+                            ProgressCircle.SetProgressStatusFinished(CurrentGuid);
                             this.Initialized = true;
                             this.ResultTitle.SetFilename(document.FullPath);
 

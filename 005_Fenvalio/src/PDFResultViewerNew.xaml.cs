@@ -138,7 +138,7 @@ public partial class PDFResultViewerNew
 
         TabSummaryText.Inlines.Add(new Run(Properties.Resources.Resources_Summary));
         TabChatText.Inlines.Add(new Run(Properties.Resources.Resources_Chat));
-        Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.All;
+        Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ResultNavigation | ResultNavigation.NavigationGroup.PageNumbers | ResultNavigation.NavigationGroup.ZoomInOut | ResultNavigation.NavigationGroup.MovementSelection | ResultNavigation.NavigationGroup.FindInDocument | ResultNavigation.NavigationGroup.CopyText;
         Navigation.CurrentNavigationSet |= ResultNavigation.NavigationGroup.AI;
         Navigation.SimilaritySearchClicked += Navigation_SimilaritySearchClicked;
         Navigation.SummaryClicked += Navigation_SummaryClicked;
@@ -196,7 +196,7 @@ public partial class PDFResultViewerNew
                 CurrentGuid = Guid.NewGuid();
                 SummaryProgressCircle.ClearProgressStates();
                 SummaryProgressCircle.Init(CurrentGuid, true);
-                SummaryProgressCircle.SetProgress(CurrentGuid);
+                SummaryProgressCircle.SetProgressStatusStarted(CurrentGuid);
             }
             // The AI request runs off the UI thread; all control updates go back through
             // Dispatcher.Invoke.
@@ -236,7 +236,7 @@ public partial class PDFResultViewerNew
                         {
                             CurrentBatches.AddBatch(batchfilename);
                         }
-                        SummaryProgressCircle.ClearProgress(CurrentGuid); 
+                        SummaryProgressCircle.SetProgressStatusFinished(CurrentGuid); 
                     });
                 }
                 catch (AIException ex)
@@ -245,7 +245,7 @@ public partial class PDFResultViewerNew
                     { 
                         Logger.Error(ex, "Error during AI summary generation");
                         this.Summary.SetData("Error: "+ex.Message);
-                        SummaryProgressCircle.ClearProgress(CurrentGuid);
+                        SummaryProgressCircle.SetProgressStatusFinished(CurrentGuid);
                     });
                 }
                 catch (Exception ex)
@@ -254,7 +254,7 @@ public partial class PDFResultViewerNew
                     { 
                         Logger.Error(ex,"Error during summary generation");
                         this.Summary.SetData("Some error occured");
-                        SummaryProgressCircle.ClearProgress(CurrentGuid); 
+                        SummaryProgressCircle.SetProgressStatusFinished(CurrentGuid); 
                     });
                 }
             });
@@ -1004,7 +1004,7 @@ public partial class PDFResultViewerNew
 
         ProgressCircle.ClearProgressStates();
         ProgressCircle.Init(CurrentGuid, true);
-        ProgressCircle.SetProgress(CurrentGuid);
+        ProgressCircle.SetProgressStatusStarted(CurrentGuid);
         Visibility = Visibility.Visible;
         Task.Run(() =>
         {
@@ -1068,7 +1068,7 @@ public partial class PDFResultViewerNew
                     Navigation.SetUpAINavigation(aaset);
 
                     Reinitialize();
-                    ProgressCircle.ClearProgress(CurrentGuid);
+                    ProgressCircle.SetProgressStatusFinished(CurrentGuid);
                     try
                     {
                         // Initialized must be true before the first navigation, because UpdatePage

@@ -57,11 +57,11 @@ namespace Fenvalio {
             TabSummaryText.Inlines.Add(new Run(Properties.Resources.Resources_Summary));
             TabChatText.Inlines.Add(new Run(Properties.Resources.Resources_Chat));
 
-            Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.DocumentText |
-                                              ResultNavigation.NavigationGroup.ResultJump |
-                                              ResultNavigation.NavigationGroup.Find |
-                                              ResultNavigation.NavigationGroup.Formating |
-                                              ResultNavigation.NavigationGroup.Copy;
+            Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ZoomInOut |
+                                              ResultNavigation.NavigationGroup.ResultNavigation |
+                                              ResultNavigation.NavigationGroup.FindInDocument |
+                                              ResultNavigation.NavigationGroup.FontProp |
+                                              ResultNavigation.NavigationGroup.CopyText;
 
             // Similarity Search
             Navigation.CurrentNavigationSet |= ResultNavigation.NavigationGroup.AI;
@@ -118,7 +118,7 @@ namespace Fenvalio {
                     CurrentGuid = Guid.NewGuid();
                     SummaryProgressCircle.ClearProgressStates();
                     SummaryProgressCircle.Init(CurrentGuid, true);
-                    SummaryProgressCircle.bb(CurrentGuid);
+                    SummaryProgressCircle.SetProgressStatusStarted(CurrentGuid);
                 }
                 Task.Run(() => {
                     try {
@@ -152,7 +152,7 @@ namespace Fenvalio {
                             } else {
                                 CurrentBatches.AddBatch(batchfilename);
                             }
-                            SummaryProgressCircle.aa(CurrentGuid);
+                            SummaryProgressCircle.SetProgressStatusFinished(CurrentGuid);
                         });
                     } catch (AIException ex) {
                         // AI errors are shown in the summary tab. Other errors are only logged.
@@ -160,12 +160,12 @@ namespace Fenvalio {
                         Dispatcher.Invoke(() => {
                             Logger.Error(ex, "Error during AI summary generation");
                             Summary.SetData("Error: " + ex.Message);
-                            SummaryProgressCircle.aa(CurrentGuid);
+                            SummaryProgressCircle.SetProgressStatusFinished(CurrentGuid);
                         });
                     } catch (Exception ex) {
                         Dispatcher.Invoke(() => {
                             Logger.Error(ex, "Error during summary generation");
-                            SummaryProgressCircle.aa(CurrentGuid);
+                            SummaryProgressCircle.SetProgressStatusFinished(CurrentGuid);
                         });
                     }
                 });
@@ -217,7 +217,7 @@ namespace Fenvalio {
                 } catch (QueryParseException ex) {
                     // The query failed before SetResult was called, so the wait indicator must be
                     // ended here.
-                    ProgressCircle.aa(CurrentGuid);
+                    ProgressCircle.SetProgressStatusFinished(CurrentGuid);
                     Navigation.SetFindTextBoxErrorMessage(ex.Message, ex.Position);
                     Navigation.SetNumSearchResults(0);
                 }
@@ -514,7 +514,7 @@ namespace Fenvalio {
                         Logger.Error(ex, "TextResultViewer:SetResult1");
                         ShowNoPreviewAvailable();
                     }
-                    ProgressCircle.aa(CurrentGuid);
+                    ProgressCircle.SetProgressStatusFinished(CurrentGuid);
                     // Flashes "no results" only for a find whose blocks have no hit at all. A
                     // plain load passes null and never flashes.
                     if (textBlocksFind != null) {
@@ -537,7 +537,7 @@ namespace Fenvalio {
             CurrentGuid = Guid.NewGuid();
             ProgressCircle.ClearProgressStates();
             ProgressCircle.Init(CurrentGuid, true);
-            ProgressCircle.bb(CurrentGuid);
+            ProgressCircle.SetProgressStatusStarted(CurrentGuid);
             Visibility = Visibility.Visible;
             Dispatcher.Invoke(() => {
             }, System.Windows.Threading.DispatcherPriority.Render);

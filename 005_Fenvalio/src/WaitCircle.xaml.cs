@@ -81,13 +81,13 @@ namespace Fenvalio
         /// <param name="showStatic">Flag indicating whether or not to show the static text</param>
         public void Init(Guid id, bool showStatic = false)
         {
-            // Shared by all ids: the last Init call decides whether aa and bb use the static text
+            // Shared by all ids: the last Init call decides whether the show and hide calls use the static text
             // or the progress bar.
             ShowStaticText = showStatic;
             this.SetProgressState(id, ProgressState.Start);
         }
 
-        public void aa(Guid id)
+        public void SetProgressStatusFinished(Guid id)
         {
             if (ShowStaticText)
             {
@@ -116,13 +116,13 @@ namespace Fenvalio
 
         public bool ShowStaticText { get; set; }
 
-        public void bb(Guid id)
+        public void SetProgressStatusStarted(Guid id)
         {
             if (ShowStaticText)
             {
                 lock (ProgressBarLock)
                 {
-                    // If aa already marked this id Final, the static text stays hidden.
+                    // If SetProgressStatusFinished already marked this id Final, the static text stays hidden.
                     if (this.GetProgressState(id) != ProgressState.Final)
                     {
                         this.SetProgressState(id, ProgressState.Shown);
@@ -134,7 +134,7 @@ namespace Fenvalio
             {
                 Task.Run(() => 
                 {
-                    // Delays showing the bar by 500 ms, so an aa call within that window keeps it
+                    // Delays showing the bar by 500 ms, so a SetProgressStatusFinished call within that window keeps it
                     // hidden for short operations.
                     Thread.Sleep(500);
                     ProgressBarSearch.Dispatcher.Invoke(() =>

@@ -76,7 +76,7 @@ namespace Fenvalio
             this.WebView.NavigationCompleted += WebView_NavigationCompleted;
             this.WebView.NavigationStarting += WebView_NavigationStarting;
             this.WebView.Loaded += WebView_Loaded;
-            this.Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.First | ResultNavigation.NavigationGroup.Second | ResultNavigation.NavigationGroup.Third | ResultNavigation.NavigationGroup.LastTwo;
+            this.Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ResultNavigation | ResultNavigation.NavigationGroup.ZoomInOut | ResultNavigation.NavigationGroup.PageNumbers | ResultNavigation.NavigationGroup.FindInDocument | ResultNavigation.NavigationGroup.CopyText;
             this.Navigation.CurrentNavigationSet |= ResultNavigation.NavigationGroup.AI;
             this.Navigation.SimilaritySearchClicked += Navigation_SimilaritySearchClicked;
             this.Navigation.SummaryClicked += Navigation_SummaryClicked;
@@ -646,7 +646,7 @@ namespace Fenvalio
                     {
                         BaseHTMLPath = Path.GetDirectoryName(document.FullPath);
                         RelativeHTMLName = Path.GetFileName(document.FullPath);
-                        Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.First | ResultNavigation.NavigationGroup.Second | ResultNavigation.NavigationGroup.LastTwo | ResultNavigation.NavigationGroup.AI;
+                        Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ResultNavigation | ResultNavigation.NavigationGroup.ZoomInOut | ResultNavigation.NavigationGroup.FindInDocument | ResultNavigation.NavigationGroup.CopyText | ResultNavigation.NavigationGroup.AI;
                     }
                     else
                     {
@@ -664,7 +664,7 @@ namespace Fenvalio
                         {
                             EBookHandle = EBookLoader.LoadEBook(ins);
                         }
-                        Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.First | ResultNavigation.NavigationGroup.Second | ResultNavigation.NavigationGroup.Third | ResultNavigation.NavigationGroup.LastTwo | ResultNavigation.NavigationGroup.AI;
+                        Navigation.CurrentNavigationSet = ResultNavigation.NavigationGroup.ResultNavigation | ResultNavigation.NavigationGroup.ZoomInOut | ResultNavigation.NavigationGroup.PageNumbers | ResultNavigation.NavigationGroup.FindInDocument | ResultNavigation.NavigationGroup.CopyText | ResultNavigation.NavigationGroup.AI;
                     }
                     SearchResultsPerPage = new Dictionary<int, LuceneSearcher.PageAndOffsetInformation[]>[2];
                     this.SearchResultsPerPage[0] = lsn.GetSearchResultsForDocumentWithOffsets(document, currentSearchTerm, docNum);
@@ -1244,24 +1244,24 @@ namespace Fenvalio
                 {
                     // SingleOrDefault throws if two archive entries differ only in case; that
                     // exception leaves the handler with no response set.
-                    var item = EBookHandle.EpubBook?.Content?.AllFiles?.Values?.SingleOrDefault(x => x.FilePathInEpubArchive.Equals(restUri, StringComparison.InvariantCultureIgnoreCase));
+                    var item = EBookHandle.EpubBook?.Content?.AllFiles?.Local?.SingleOrDefault(x => x.FilePath.Equals(restUri, StringComparison.InvariantCultureIgnoreCase));
                     var item2 = EBookHandle.ReadingOrder.SingleOrDefault(x => x.FilePathInEpubArchive.Equals(restUri, StringComparison.InvariantCultureIgnoreCase));
                     if (item != null || item2 != null)
                     {
                         byte[]? buffer = null;
                         // Reading-order entries always count as text, even when the AllFiles
                         // lookup finds no text file for them.
-                        if (item is VersOne.Epub.EpubTextContentFile || item2 != null)
+                        if (item is VersOne.Epub.EpubLocalTextContentFile || item2 != null)
                         {
                             string? content = item2?.Content;
                             if (content == null)
-                                content = (item as VersOne.Epub.EpubTextContentFile).Content;
+                                content = (item as VersOne.Epub.EpubLocalTextContentFile).Content;
                             if (extension.Contains("htm", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 // The current page is taken from the file the browser actually
                                 // asked for, so links inside the book keep the page counter and
                                 // the highlighted hits in step with what is shown.
-                                this.CurrentPage = DetectPageNumber(item2?.FilePathInEpubArchive ?? item.FilePathInEpubArchive);
+                                this.CurrentPage = DetectPageNumber(item2?.FilePathInEpubArchive ?? item.FilePath);
                                 // Only pages that have hits are keys in SearchResultsPerPage; a
                                 // missing key means there is nothing to mark on this page.
                                 if (SearchResultsPerPage[0].ContainsKey(CurrentPage))
@@ -1282,9 +1282,9 @@ namespace Fenvalio
                             // show up in the page.
                             buffer = Encoding.UTF8.GetBytes(content.Where(x => x != 0xFFFE && x != 0xfeff).ToArray());
                         }
-                        else if (item is VersOne.Epub.EpubByteContentFile)
+                        else if (item is VersOne.Epub.EpubLocalByteContentFile)
                         {
-                            buffer = (item as VersOne.Epub.EpubByteContentFile).Content;
+                            buffer = (item as VersOne.Epub.EpubLocalByteContentFile).Content;
                         }
                         if (buffer != null)
                         {

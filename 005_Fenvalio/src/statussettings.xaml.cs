@@ -1,6 +1,5 @@
 using IndexCommons.Models;
 using IndexCommons.Parser;
-using IndexCommons.Typewriter;
 using ServiceWire;
 using System;
 using System.Windows;

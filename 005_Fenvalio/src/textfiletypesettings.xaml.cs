@@ -1,6 +1,5 @@
 using IndexCommons;
 using IndexCommons.Parser;
-using IndexCommons.Typewriter;
 using Fenvalio.Properties;
 using System;
 using System.Collections.Generic;

@@ -12,6 +12,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Syncfusion.CompoundFile.XlsIO;
 using Syncfusion.Office;
+using Syncfusion.XlsIO.Implementation.Shapes;
 
 namespace Syncfusion.XlsIO
 {
@@ -98,13 +99,6 @@ namespace Syncfusion.XlsIO
         public string DisplayText { get; }
     }
 
-    /// <summary>A text box of a sheet; the parser finds it by this class name and reads Text.</summary>
-    public class TextBoxShapeImpl
-    {
-        internal TextBoxShapeImpl(string text) => Text = text;
-        public string Text { get; }
-    }
-
     public class Worksheet
     {
         internal Worksheet(ISheet sheet, DataFormatter formatter, IFormulaEvaluator evaluator)
@@ -146,5 +140,15 @@ namespace Syncfusion.XlsIO
         public PageSetup PageSetup { get; } = new PageSetup();
         public IReadOnlyList<Range> Cells { get; }
         public IReadOnlyList<object> Shapes { get; }
+    }
+}
+
+namespace Syncfusion.XlsIO.Implementation.Shapes
+{
+    /// <summary>A text box of a sheet; the parser finds it by this class name and reads Text.</summary>
+    public class TextBoxShapeImpl
+    {
+        internal TextBoxShapeImpl(string text) => Text = text;
+        public string Text { get; }
     }
 }

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using IndexCommons.Models;
 using Fenvalio.Properties;
+using Settings = IndexCommons.Models.Settings;
 
 namespace Fenvalio.BasicControls
 {

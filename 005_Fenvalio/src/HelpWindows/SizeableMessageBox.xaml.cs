@@ -1,5 +1,6 @@
 using IndexCommons.Models;
 using Fenvalio.Properties;
+using Settings = IndexCommons.Models.Settings;
 using System.Collections.Generic;
 using System.Windows;
 

@@ -1,10 +1,6 @@
-using CommonServices;
 using IndexCommons.Models;
-using IndexCommons.WCFHelper;
 using ChatCmd;
-using ChatCmd.IndexDocument;
 using Fenvalio.Helper;
-using SpreadsheetClipboardLibrary;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -73,7 +69,7 @@ public partial class StartSummary : Window
         // bit with the provider's business type; values are the two-letter codes saved in
         // settings.
         AvailableLanguages = LanguageSupportAnthropic.Select(x => 
-            new {Culture = CultureInfo.GetCultureInfo(x.Lang), Flags = x.BusinessSupport })
+            new {Culture = CultureInfo.GetCultureInfo(x.Language), Flags = x.Providers })
             .ToDictionary(x => x.Culture.DisplayName + ((x.Flags & businessType) > 0 ? "" : " *"), x => x.Culture.TwoLetterISOLanguageName);
         var sortedKeys = AvailableLanguages.Keys.OrderBy(x => x);
         foreach (var key in sortedKeys)
