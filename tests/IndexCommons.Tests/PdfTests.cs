@@ -50,6 +50,22 @@ public class PdfTests
     }
 
     [Fact]
+    public void IndexedPdfIsFoundWithThePageAndOffsetsOfTheHit()
+    {
+        var file = Path.Combine(Directory.CreateDirectory(Path.Combine(TestEnvironment.Root, "pdf")).FullName, "two.pdf");
+        File.WriteAllBytes(file, TextPdf("Hello first page", "Second page pelican words"));
+        Assert.True(TestIndex.Analyse(file));
+
+        var searcher = TestIndex.Searcher;
+        var (hits, _) = searcher.PerformSearchDocument(IndexType.Document, "pelican", 0, 10, new SearchOptions { FileTypes = new string[0] }, null);
+        Assert.Equal(file, Assert.Single(TestIndex.Paths(hits)));
+        var offsets = searcher.GetSearchResultsForDocumentWithOffsets(hits[0].DocumentInfo, "pelican");
+        var hit = Assert.Single(Assert.Single(offsets, x => x.Key == 1).Value);
+        int start = "Second page pelican words".IndexOf("pelican");
+        Assert.Equal((start, start + 7), (hit.Start, hit.End));
+    }
+
+    [Fact]
     public void RotatedPageBoxesTurnClockwise()
     {
         // A 10 x 20 box at (100, 50) on a portrait page 600 x 800 shown turned by 90 degrees (800 x 600).
