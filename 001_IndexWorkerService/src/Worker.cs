@@ -198,21 +198,11 @@ namespace IndexWorkerService
                 }
                 else
                 {
-                    CurrentCPULoad = CpuLoadFromProcStat() ?? 80;
+                    CurrentCPULoad = 80;
                 }
                 cnt++;
                 Thread.Sleep(1000);
             }
-        }
-
-        private (long idle, long total) lastCpuTimes;
-        // Where there is no PerformanceCounter (Linux) the load comes from the CPU times in /proc/stat.
-        private float? CpuLoadFromProcStat()
-        {
-            if (!File.Exists("/proc/stat")) return null;
-            var times = File.ReadLines("/proc/stat").First().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(long.Parse).ToArray();
-            (long idle, long total) last = lastCpuTimes, now = lastCpuTimes = (times[3] + times[4], times.Sum());
-            return now.total > last.total ? 100f * (1 - (float)(now.idle - last.idle) / (now.total - last.total)) : null;
         }
 
         private static int NumberOfIndexerRunning()
