@@ -98,12 +98,18 @@ namespace IndexCommons.Parser
             }
             return false;
         }
-        public void ParseFile(Stream stream, string filename)
+        public void ParseFile(Stream stream, string filename) => ParseEntries(() => SharpCompress.Readers.ReaderFactory.Open(stream), filename);
+
+        /// <summary>
+        /// Sends each file entry of the reader to the analyser; the 7z parser reads its entries
+        /// the same way.
+        /// </summary>
+        internal static void ParseEntries(Func<IReader> openReader, string filename)
         {
             try
             {
                 FileAnalyzer analyzer = ParserInitialization.Init();
-                var reader = SharpCompress.Readers.ReaderFactory.Open(stream);
+                var reader = openReader();
                 while (reader.MoveToNextEntry())
                 {
                     if (!reader.Entry.IsDirectory)

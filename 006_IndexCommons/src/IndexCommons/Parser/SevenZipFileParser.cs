@@ -1,4 +1,3 @@
-using IndexCommons.Lucene;
 using IndexCommons.Models;
 using SharpCompress.Archives;
 using SharpCompress.Archives.SevenZip;
@@ -45,25 +44,9 @@ namespace IndexCommons.Parser
 
         public void ParseFile(string filename)
         {
-            FileAnalyzer analyzer = ParserInitialization.Init();
             using (var archive = SevenZipArchive.Open(filename))
             {
-                foreach (var entry in archive.Entries.Where(x => !x.IsDirectory))
-                {
-                    try
-                    {
-                        var fullname = Path.Combine(filename, entry.Key.Replace('/', Path.DirectorySeparatorChar));
-                        using (var memstr = new MemoryStream())
-                        {
-                            using (var entryStream = entry.OpenEntryStream()) entryStream.CopyTo(memstr);
-                            memstr.Position = 0;
-                            analyzer.AnalyseDocument(fullname, true, memstr, Origin.CompressedFile, entry.CreatedTime ?? new DateTime(1900, 1, 1), entry.LastModifiedTime ?? new DateTime(1900, 1, 1), memstr.Length);
-                        }
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
+                CompressedFileParser.ParseEntries(() => archive.ExtractAllEntries(), filename);
             }
         }
     }
