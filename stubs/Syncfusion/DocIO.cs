@@ -36,23 +36,6 @@ namespace Syncfusion.DocIO.DLS
         public PropertyValueType ValueType { get; }
     }
 
-    public class BuiltinDocumentProperties
-    {
-        internal BuiltinDocumentProperties(DocumentInfo i)
-        {
-            Title = i.Title; ApplicationName = i.ApplicationName; Template = i.Template; Subject = i.Subject;
-            Company = i.Company; Author = i.Author; Keywords = i.Keywords; CreateDate = i.Created;
-        }
-        public string Title { get; }
-        public string ApplicationName { get; }
-        public string Template { get; }
-        public string Subject { get; }
-        public string Company { get; }
-        public string Author { get; }
-        public string Keywords { get; }
-        public DateTime CreateDate { get; }
-    }
-
     public class WordDocument : IDisposable
     {
         private static readonly Dictionary<FormatType, string> Extensions = new Dictionary<FormatType, string>
@@ -88,7 +71,7 @@ namespace Syncfusion.DocIO.DLS
                     .Select(c => string.Join("\r\n", c.Descendants<W.Paragraph>().Select(p => p.InnerText))).ToList() ?? new List<string>();
                 var info = DocumentInfo.From(doc);
                 CustomDocumentProperties = info.Custom.Select(p => new DocumentProperty(p)).ToList();
-                BuiltinDocumentProperties = new BuiltinDocumentProperties(info);
+                BuiltinDocumentProperties = new BuiltInDocumentProperties(info);
             }
         }
 
@@ -96,7 +79,7 @@ namespace Syncfusion.DocIO.DLS
         /// <summary>The text of each comment.</summary>
         public IReadOnlyList<string> Comments { get; }
         public IReadOnlyList<DocumentProperty> CustomDocumentProperties { get; }
-        public BuiltinDocumentProperties BuiltinDocumentProperties { get; }
+        public BuiltInDocumentProperties BuiltinDocumentProperties { get; }
 
         public string GetText() => text;
 

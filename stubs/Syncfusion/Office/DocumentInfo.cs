@@ -72,7 +72,8 @@ namespace Syncfusion.Office
         }
     }
 
-    /// <summary>The built-in properties as the spreadsheet and presentation stand-ins give them.</summary>
+    /// <summary>The built-in properties as the word, spreadsheet and presentation stand-ins give them
+    /// (the word document names the creation date CreateDate).</summary>
     public class BuiltInDocumentProperties
     {
         internal BuiltInDocumentProperties(DocumentInfo i)
@@ -88,6 +89,7 @@ namespace Syncfusion.Office
         public string Author { get; }
         public string Keywords { get; }
         public DateTime CreationDate { get; }
+        public DateTime CreateDate => CreationDate;
     }
 }
 

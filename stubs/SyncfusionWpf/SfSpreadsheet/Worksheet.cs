@@ -3,7 +3,6 @@
 // Only the members the Excel viewer calls.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -248,20 +247,7 @@ namespace Syncfusion.UI.Xaml.Spreadsheet
         }
 
         /// <summary>Converts a workbook NPOI can't read (.xlsb, .ods, old binary) to .xlsx with LibreOffice (soffice --headless).</summary>
-        private static byte[] ConvertToXlsx(byte[] data)
-        {
-            string dir = Directory.CreateTempSubdirectory("sfspreadsheet").FullName;
-            try
-            {
-                string input = Path.Combine(dir, "book" + (data.Length > 1 && data[0] == 'P' && data[1] == 'K' ? ".xlsb" : ".xls"));
-                File.WriteAllBytes(input, data);
-                var start = new ProcessStartInfo(OperatingSystem.IsWindows() ? "soffice.exe" : "soffice") { UseShellExecute = false };
-                foreach (string arg in new[] { "--headless", "-env:UserInstallation=" + new Uri(Path.Combine(dir, "profile")).AbsoluteUri, "--convert-to", "xlsx", "--outdir", dir, input })
-                    start.ArgumentList.Add(arg);
-                using (var process = Process.Start(start)) process.WaitForExit();
-                return File.ReadAllBytes(Path.Combine(dir, "book.xlsx"));
-            }
-            finally { try { Directory.Delete(dir, true); } catch (IOException) { } }
-        }
+        private static byte[] ConvertToXlsx(byte[] data) =>
+            Syncfusion.Office.LibreOffice.Convert(data, data.Length > 1 && data[0] == 'P' && data[1] == 'K' ? ".xlsb" : ".xls", "xlsx");
     }
 }
