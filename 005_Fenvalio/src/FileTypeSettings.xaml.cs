@@ -44,6 +44,8 @@ namespace Fenvalio
         /// </summary>
         public void SaveFileTypeSettings()
         {
+            // A page that was never shown has no tree; the stored formats stay as they are.
+            if (SelectionItems == null) return;
             Settings settings = Settings.Load();
             var settingsExtensions = settings.FormatConfig.Select(x => x.Extension).ToHashSet<string>(StringComparer.InvariantCultureIgnoreCase);
             // Case-insensitive sets, so ".PDF" and ".pdf" count as the same extension.

@@ -1489,6 +1489,7 @@ namespace Fenvalio
             this.TabMediaHeader.Content = Properties.Resources.Resources_TabMediaSearching;
             this.ResultNotFoundMedia.Visibility = Visibility.Hidden;
             this.ResultTabMedia.Visibility = Visibility.Hidden;
+            this.TabMedia.Visibility = Visibility.Visible;
             this.TabDocumentsHeader.Content = Properties.Resources.Resources_TabDocumentsSearching;
             this.ResultNotFoundDocuments.Visibility = Visibility.Hidden;
             this.ResultTabDocuments.Visibility = Visibility.Hidden;
@@ -2056,7 +2057,7 @@ namespace Fenvalio
                         this.MediaResultViewer.Visibility = Visibility.Hidden;
                         this.MediaResultViewer.StopAllPlayers();
                     }
-                else if (selectedResult.DocumentInfo.DocumentInfo.FileType == IndexCommons.Models.FileType.Text.ToString() || selectedResult.DocumentInfo.DocumentInfo.FileType == IndexCommons.Models.FileType.PPT.ToString())
+                else if (selectedResult.DocumentInfo.DocumentInfo.FileType == IndexCommons.Models.FileType.Text.ToString() || selectedResult.DocumentInfo.DocumentInfo.FileType == IndexCommons.Models.FileType.PPT.ToString() || selectedResult.DocumentInfo.DocumentInfo.FileType == IndexCommons.Models.FileType.DocumentFile.ToString())
                     {
                         this.TextResultViewer.InitDocument();
                         this.TextResultViewer.SetResult(IndexType.Documents, selInternalId, CurrentSearchTerm, asdlastDocNum);

@@ -21,6 +21,8 @@ namespace Syncfusion.Windows.Controls.Input
     /// <summary>Minimum, Maximum, Value, ValueChanged and the thumb's drag events come from Slider.</summary>
     public class SfRangeSlider : Slider
     {
+        /// <summary>Slider's default range 0-10 would cut the font sizes (12 by default) set without one.</summary>
+        public SfRangeSlider() { Maximum = 100; }
     }
 }
 

@@ -11,14 +11,13 @@ namespace Fenvalio.BasicControls
     /// The "custom date" entry of DateFromToControl: a slider over the months from January 1980 up
     /// to the current month. Value counts months from that start, so MaximumValue is the current
     /// month. DateFormatting is a format string whose {0} is the chosen month, e.g. "since {0:Y}";
-    /// UserData is a Custom DateSelection holding the first day of that month.
+    /// UserData is a new Custom DateSelection holding the first day of that month.
     /// </summary>
     public class YearSelectionComboBoxItem : ComboBoxItem, IAdditionalInfo
     {
         private static readonly DateTime FirstMonth = new DateTime(1980, 1, 1);
         private readonly Slider slider = new Slider { Minimum = 0, SmallChange = 1, LargeChange = 12, IsSnapToTickEnabled = true, TickFrequency = 1 };
         private readonly TextBlock label = new TextBlock();
-        private readonly DateSelection selection = new DateSelection { DateSelectionMode = DateSelectionMode.Custom };
         private string dateFormatting = "{0:Y}";
 
         public YearSelectionComboBoxItem()
@@ -58,11 +57,11 @@ namespace Fenvalio.BasicControls
             set => throw new NotSupportedException();
         }
 
-        public object UserData { get => selection; set => throw new NotSupportedException(); }
+        /// <summary>A new DateSelection on each read, so an earlier read keeps its month.</summary>
+        public object UserData { get => new DateSelection { DateSelectionMode = DateSelectionMode.Custom, SelectedDate = GetDate() }; set => throw new NotSupportedException(); }
 
         private void Update()
         {
-            selection.SelectedDate = GetDate();
             label.Text = DisplayText;
         }
     }

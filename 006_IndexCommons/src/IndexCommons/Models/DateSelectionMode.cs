@@ -8,7 +8,7 @@ namespace IndexCommons.Models
         All,
         None,
         Selected,
-        Custom,
+        Custom = Selected,
         Week1,
         Week2,
         Month1,
