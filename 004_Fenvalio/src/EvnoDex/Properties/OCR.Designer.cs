@@ -59,6 +59,18 @@ namespace EvnoDex.Properties {
             }
         }
         
+        public static string OCRWindowCheckFilesInfoText {
+            get {
+                return ResourceManager.GetString("OCRWindowCheckFilesInfoText", resourceCulture);
+            }
+        }
+        
+        public static string OCRWindowInfoText {
+            get {
+                return ResourceManager.GetString("OCRWindowInfoText", resourceCulture);
+            }
+        }
+        
         public static string OCRWorkItemAlreadyContainsText {
             get {
                 return ResourceManager.GetString("OCRWorkItemAlreadyContainsText", resourceCulture);
