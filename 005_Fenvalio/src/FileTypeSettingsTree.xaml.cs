@@ -60,8 +60,6 @@ namespace Fenvalio
             {
                 (NormalFormats, ExtraFormats) = ParserInitialization.GetNormalAndExtraFormats();
             }
-            // The LibreOffice note is only shown while LibreOffice is missing.
-            FileTypeSettingInformation.Visibility = IndexCommons.Utils.LibreOfficeConverter.IsLibreOfficeAvailable ? Visibility.Collapsed : Visibility.Visible;
             UpdateTypeTree();
         }
 
