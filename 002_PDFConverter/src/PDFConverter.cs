@@ -205,9 +205,11 @@ namespace PDFConverter
 
             var w = img.Width * scale;
             var h = img.Height * scale;
+            img.Dispose();
             img = rend.ExportAsImage(pagn, new Syncfusion.Drawing.SizeF(w, h), true);
 
-            Bitmap bitmap = img.ToBitmap();
+            using Bitmap bitmap = img.ToBitmap();
+            img.Dispose();
             // Stamps 300 dpi into the JPEG so the OCR engine reads the intended resolution.
             bitmap.SetResolution(finalDPI, finalDPI);
 
@@ -369,7 +371,6 @@ namespace PDFConverter
             {
                 throw ex;
             }
-            catch { }
             finally
             {
                 if (!string.IsNullOrEmpty(tmpFilenameFileList)) File.Delete(tmpFilenameFileList);
@@ -378,8 +379,7 @@ namespace PDFConverter
                 if (!string.IsNullOrEmpty(tmpFilenameTarget)) File.Delete(tmpFilenameTarget);
             }
 
-            // Reached only when a non-OCR exception was swallowed above, so callers get null
-            // rotations.
+            // Not reached in practice, since every exception above is passed on to the caller.
             return null;
         }
 
@@ -388,10 +388,10 @@ namespace PDFConverter
             var result = new List<string>();
 
             // Sample size is 10% of the pages, but at least 20 and never more than the page count.
-            // 500 pages gives 50 pages with incr 10, so every tenth page is taken. 30 pages gives
-            // 20 pages with incr 1.5.
+            // 500 pages gives 50 pages with incr 0.1, so every tenth page is taken. 30 pages gives
+            // 20 pages with incr of about 0.67.
             var c = Math.Min(filenames.Count, Math.Max(AnalyseMinimumPages, AnalysePercentageOfPages * filenames.Count / 100));
-            var incr = (double)filenames.Count / c;
+            var incr = c / (double)filenames.Count;
 
             // Starting at 1 makes sure the first page is always in the sample.
             var add = 1d;
@@ -417,7 +417,7 @@ namespace PDFConverter
 
         /// <summary>
         /// Runs recognition on the sample pages only and detects languages from the resulting text.
-        /// Returns null when a non-OCR exception occurs.
+        /// Other exceptions are passed on to the caller.
         /// </summary>
         private static string[] DetectUsedLanguages(string tempFilename)
         {
@@ -461,7 +461,6 @@ namespace PDFConverter
             {
                 throw ex;
             }
-            catch { }
             finally
             {
                 if (!string.IsNullOrEmpty(tempTextFilename)) File.Delete(tempTextFilename);
@@ -531,9 +530,9 @@ namespace PDFConverter
             UsedTempFilenames.Add(newOrientationFilename);
             File.WriteAllLines(newOrientationFilename, newFilenames);
 
-            // The array holds only pages that had an orientation block, ordered by page number. It
-            // can be shorter than the page count.
-            return (newOrientationFilename, neededRotationOrientations.OrderBy(x => x.Key).Select(x => x.Value.Rotate).ToArray());
+            // The array holds one rotation per page in list order. Pages without an orientation
+            // block get 0.
+            return (newOrientationFilename, Enumerable.Range(0, filenames.Length).Select(n => neededRotationOrientations.ContainsKey(n) ? neededRotationOrientations[n].Rotate : 0).ToArray());
         }
 
 
