@@ -26,11 +26,11 @@ public partial class MainWindow : Window
         this.InitializeComponent();
 
         // LastError may be null, leaving both fields null; the check below then closes the window
-        // before it is shown.
+        // as soon as it has loaded.
         ErrorTitle = settings.LastError?.ErrorCategory;
         ExceptionInfo = settings.LastError?.ExceptionMessage;
         if (string.IsNullOrEmpty(ExceptionInfo))
-            this.Close();
+            this.Loaded += (s, e) => this.Close();
     }
 
     private void No_Button_Click(object sender, RoutedEventArgs e)
