@@ -60,7 +60,7 @@ namespace EvnoDex
             Filename.SizeChanged += Filename_SizeChanged;
 
             // File already exists, check if we can overwrite it
-            OutputFilenameFinal = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(FullFilename)!, System.IO.Path.ChangeExtension(shortnameWithoutExt, "pdf"));
+            OutputFilenameFinal = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(FullFilename)!, shortnameWithoutExt + ".pdf");
             if (File.Exists(OutputFilenameFinal))
             {
                 // Wait for user interaction
@@ -166,11 +166,12 @@ namespace EvnoDex
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. UI changes go through Dispatcher.Invoke, which blocks
-        /// until the UI thread runs them while this lock is held.
+        /// Runs on a thread-pool thread. UI changes are queued with Dispatcher.BeginInvoke, so
+        /// this lock is never held while waiting on the UI thread.
         /// </summary>
         void OCRProcess_Exited(object? sender, EventArgs e)
         {
+            (sender as Process)?.WaitForExit();
             lock (this)
             {
 
@@ -182,8 +183,10 @@ namespace EvnoDex
                 }
                 State = WorkItemState.Done;
                 OCRProcess = null;
+                string status = ErrorStatus;
+                Error = status.Contains("ERROR:");
 
-                Dispatcher.Invoke(() =>
+                Dispatcher.BeginInvoke(() =>
                 {
                     var tooltip = new TTooltip();
                     tooltip.HideShortcut = true;
@@ -191,14 +194,14 @@ namespace EvnoDex
                     ProgressGrid.Visibility = Visibility.Hidden;
                     // ERROR takes precedence over WARNING. A warning still shows the checkmark,
                     // because output was produced.
-                    if (ErrorStatus.Contains("ERROR:"))
+                    if (status.Contains("ERROR:"))
                     {
                         this.ProgressBar.ProgressColor = Brushes.Red;
                         Error = true;
                         tooltip.TooltipTitle = Properties.OCR.OCRWorkItemError;
                         this.WarningMessagePlaceholder.Visibility = Visibility.Visible;
                     }
-                    else if (ErrorStatus.Contains("WARNING:"))
+                    else if (status.Contains("WARNING:"))
                     {
                         this.ProgressBar.ProgressColor = Brushes.Gold;
                         this.WarningInfo.WarningColor = Brushes.Gold;
@@ -212,7 +215,7 @@ namespace EvnoDex
                         this.CheckmarkPlaceholder.Visibility = Visibility.Visible;
                     }
 
-                    tooltip.Description = TranslateStatus(ErrorStatus);
+                    tooltip.Description = TranslateStatus(status);
                     WarningMessagePlaceholder.ToolTip = tooltip;
 
                     ProgressBarConversionGrid.Visibility = Visibility.Collapsed;
@@ -320,8 +323,11 @@ namespace EvnoDex
                 }
                 else
                 {
-                    // Appended from the output-reader threads without the lock.
-                    this.ErrorStatus += e.Data + Environment.NewLine;
+                    // Appended from the output-reader threads under the lock.
+                    lock (this)
+                    {
+                        this.ErrorStatus += e.Data + Environment.NewLine;
+                    }
                 }
             }
         }
