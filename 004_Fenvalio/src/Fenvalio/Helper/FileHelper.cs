@@ -36,13 +36,13 @@ public class FileHelper
         {
             // Walks up toward a path that exists, stopping at 3 characters or fewer, which is
             // about the length of a drive root such as "C:\".
-            while (!File.Exists(filename) && filename.Length > 3)
+            while (filename != null && !File.Exists(filename) && !Directory.Exists(filename) && filename.Length > 3)
             {
                 // Take folder
                 filename = Path.GetDirectoryName(filename);
             }
 
-            if (File.Exists(filename))
+            if (File.Exists(filename) || Directory.Exists(filename))
             {
                 using Process fileopener = new();
                 fileopener.StartInfo.UseShellExecute = true;
