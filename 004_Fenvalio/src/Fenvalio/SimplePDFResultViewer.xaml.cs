@@ -346,7 +346,7 @@ namespace Fenvalio
                 imageSource.BeginInit();
                 // OnLoad copies the bitmap while the stream is still open, so the stream can be
                 // disposed, and Freeze makes the bitmap shareable across threads.
-                imageSource.CreateOptions = BitmapCreateOptions.DelayCreation;
+                imageSource.CreateOptions = BitmapCreateOptions.None;
                 imageSource.CacheOption = BitmapCacheOption.OnLoad;
                 imageSource.UriSource = null;
                 imageSource.StreamSource = mystream;
