@@ -402,6 +402,7 @@ public partial class DropDownPopUp : UserControl
             }
             else
             {
+                CurrentSelectedItem = null;
                 IsOpen = false;
             }
         }
