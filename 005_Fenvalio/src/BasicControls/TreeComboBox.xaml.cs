@@ -177,6 +177,12 @@ namespace Fenvalio.BasicControls
         private void SetPath(string partOfPath, TreeComboBoxItem[] currentPathElement, Func<TreeComboBoxItem, string> pathAccessor)
         {
             TreeComboBoxItem[] children = currentPathElement.Where(x => x.UserData != null).ToArray();
+            var exactMatch = children.FirstOrDefault(x => partOfPath.Equals(pathAccessor(x), StringComparison.InvariantCultureIgnoreCase));
+            if (exactMatch != null)
+            {
+                TreeComboBoxControl.SetSelectedItem(exactMatch);
+                return;
+            }
             foreach (TreeComboBoxItem child in children)
             {
                 var displayText = pathAccessor(child);
