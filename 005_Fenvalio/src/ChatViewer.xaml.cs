@@ -351,9 +351,8 @@ namespace Fenvalio
             element.PreviewKeyDown += (sender, e) =>
             {
                 // Ctrl+Return sends from either ChatInput or the whole control. The handler calls
-                // SendMessage directly, so it does not check whether the SendChat button is
-                // enabled.
-                CheckKey(e, Key.Return, ModifierKeys.Control, () => SendMessage(null, null));
+                // SendMessage only when the SendChat button and ChatInput are both enabled.
+                CheckKey(e, Key.Return, ModifierKeys.Control, () => { if (SendChat.IsEnabled && ChatInput.IsEnabled) SendMessage(null, null); });
             };
         }
 
