@@ -82,6 +82,7 @@ namespace Fenvalio
             // Uses the current width, which may be 0 before layout; Path_LayoutUpdated redoes this
             // once the width is known.
             Path.Content = Fenvalio.Helper.PathShortener.ShortenPathString(Path, DocumentInfo.DocumentInfo.PathWithoutFilename, PathNameStackpanel.ActualWidth);
+            LastPathWidth = double.NaN;
             // Rounds up to whole KB. For example, 1 byte gives 1 KB, 1024 gives 1 KB, 1025 gives 2
             // KB, and 0 gives 0 KB. long.Parse throws on a non-numeric size.
             Size.Content = string.Format("{0:n0} KB", ((long.Parse(sr.DocumentInfo.FileSize) + 1023) / 1024));
