@@ -110,7 +110,7 @@ namespace Fenvalio.HelpWindows
             }
             // Button1 is filled by every case, so it is always shown and takes the initial focus.
             Button1.Visibility = Visibility.Visible;
-            Button1.IsDefault = true;
+            if (!Button2.IsDefault && !Button3.IsDefault) Button1.IsDefault = true;
             Button1.Focus();
         }
         private void ConfigureIcon(MessageBoxImage icon)
