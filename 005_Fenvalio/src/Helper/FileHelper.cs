@@ -29,7 +29,7 @@ public class FileHelper
     public static void OpenFileFolder(string? filename)
     {
         if (string.IsNullOrWhiteSpace(filename)) return;
-        while (!File.Exists(filename) && !Directory.Exists(filename) && filename.Length > 3)
+        while (filename != null && !File.Exists(filename) && !Directory.Exists(filename) && filename.Length > 3)
         {
             filename = Path.GetDirectoryName(filename);
         }
