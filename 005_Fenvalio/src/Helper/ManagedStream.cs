@@ -67,7 +67,7 @@ namespace Fenvalio.Helper
 
         /// <summary>
         /// Returns at most count bytes from the current position and 0 at the end; after that the
-        /// array is released, so Length and later reads fail.
+        /// array is kept, so Length, seeking and later reads still work.
         /// </summary>
         public override int Read(byte[] buffer, int offset, int count)
         {
@@ -78,7 +78,7 @@ namespace Fenvalio.Helper
                 Array.Copy(s_, Position, buffer, offset, nRemaining);
                 if (nRemaining == 0)
                 {
-                    s_ = null;
+                    return 0;
                 }
 
                 Position = Position + nRemaining;
