@@ -44,6 +44,7 @@ namespace Fenvalio
 
         private string SearchTerm { get; set; }
         private Stream CurrentFile { get; set; }
+        private Guid CurrentResultId;
 
         /// <summary>
         /// Hides every "no preview" overlay left over from the previous result before a new one is
@@ -76,6 +77,7 @@ namespace Fenvalio
             // A new guid for each call lets this run stop only its own animation. The earlier
             // states are cleared first.
             var guid = Guid.NewGuid();
+            CurrentResultId = guid;
             ProgressCircle.ClearProgressStates();
             ProgressCircle.Init(guid, true);
             ProgressCircle.SetProgressStatusStarted(guid);
@@ -219,6 +221,10 @@ namespace Fenvalio
 
                 Dispatcher.Invoke(() =>
                 {
+                    if (guid != CurrentResultId)
+                    {
+                        return;
+                    }
                     try
                     {
                         // When no cover was read, image can be null, for example for video or an
