@@ -180,7 +180,7 @@ namespace Fenvalio
 			else
 			{
 				// check if there is anything to find
-				int? firstPage = (!SearchResultsPerPage[searchTermIndex].Any()) ? 0 : SearchResultsPerPage[searchTermIndex]?.Keys.Min();
+				int? firstPage = (!SearchResultsPerPage[searchTermIndex].Any()) ? (int?)null : SearchResultsPerPage[searchTermIndex]?.Keys.Min();
 				if (firstPage != null)
 				{
                     this.ClearCurrentSelection();
@@ -206,7 +206,7 @@ namespace Fenvalio
 			else
 			{
 				// check if there is anything to find
-				int? lastPage = (!SearchResultsPerPage[searchTermIndex].Any()) ? 0 : SearchResultsPerPage[searchTermIndex]?.Keys.Max();
+				int? lastPage = (!SearchResultsPerPage[searchTermIndex].Any()) ? (int?)null : SearchResultsPerPage[searchTermIndex]?.Keys.Max();
 				if (lastPage != null)
 				{
                     this.ClearCurrentSelection();
