@@ -302,7 +302,7 @@ public partial class PDFResultViewerNew
         {
             if (SelectionStart != null && SelectionEnd != null)
             {
-                var text = PDFAnalyzer.GetPageSubstring(PDFHandle, CurrentPage, Math.Min(SelectionStart.Value, SelectionEnd.Value), Math.Max(SelectionStart.Value, SelectionEnd.Value));
+                var text = PDFAnalyzer.GetPageSubstring(PDFHandle, SelectionPage, Math.Min(SelectionStart.Value, SelectionEnd.Value), Math.Max(SelectionStart.Value, SelectionEnd.Value));
                 // The clipboard needs an STA thread, so copying runs on a new thread set to STA.
                 Thread t = new(() => { CopyToClipboard(text); });
                 t.SetApartmentState(ApartmentState.STA);
@@ -1463,7 +1463,7 @@ public partial class PDFResultViewerNew
             if (SelectionStart!=null && SelectionEnd!=null)
             {
                 List<Rectangle> selectionAllActualRectangles = new();
-                selectionAllActualRectangles.AddRange(PDFAnalyzer.AnalyzePage(PDFHandle, CurrentPage, Math.Min(SelectionStart.Value, SelectionEnd.Value), Math.Max(SelectionStart.Value, SelectionEnd.Value)));
+                selectionAllActualRectangles.AddRange(PDFAnalyzer.AnalyzePage(PDFHandle, SelectionPage, Math.Min(SelectionStart.Value, SelectionEnd.Value), Math.Max(SelectionStart.Value, SelectionEnd.Value)));
 
                 foreach (var r in selectionAllActualRectangles)
                 {
