@@ -101,10 +101,10 @@ namespace Fenvalio
         private int[] CreatePageNumbers(int currentPage, int maxPages, double radius)
         {
             List<int> pages = new();
-            pages.Add(1);
+            if (maxPages >= 1) pages.Add(1);
             // The last page is added up front so it is always shown, however far the current page
             // is from it.
-            pages.Add(maxPages);
+            if (maxPages >= 1) pages.Add(maxPages);
             // Example: radius 3 gives increase 2 and decrease 1; the leading run then covers pages
             // 1 to 3.
             double increase = radius * 2 / 3; // if more display space make the list bigger
@@ -314,7 +314,7 @@ namespace Fenvalio
             // Starting from the first entry means no dots are counted before it, while
             // UpdatePageNumbers uses 0. This matches it only because the list always starts at
             // page 1.
-            int lastPageInList = pageNumbers[0];
+            int lastPageInList = pageNumbers.FirstOrDefault();
             int numberOfDots = 0;
             double resultantWidth = 0;
 
