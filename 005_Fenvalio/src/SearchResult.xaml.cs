@@ -41,14 +41,14 @@ namespace Fenvalio
             double measuredSize = Helper.PathShortener.MeasureString(Size, typeface, size);
             double measuredDate = Helper.PathShortener.MeasureString(Size, typeface, date);
 
-            // Star widths in proportion to the font size and the measured text, so the columns
+            // Widths in proportion to the font size and the measured text, so the columns
             // scale with the font.
-            ResultGrid.ColumnDefinitions[0].Width = new GridLength(Size.FontSize * 1.75, GridUnitType.Star);
-            ResultGrid.ColumnDefinitions[1].Width = new GridLength(Size.FontSize * 1.75, GridUnitType.Star);
-            ResultGrid.ColumnDefinitions[2].Width = new GridLength(Size.FontSize * 1.5, GridUnitType.Star);
-            ResultGrid.ColumnDefinitions[4].Width = new GridLength(measuredDate * 1.2 + 30, GridUnitType.Star);
+            ResultGrid.ColumnDefinitions[0].Width = new GridLength(Size.FontSize * 1.75, GridUnitType.Pixel);
+            ResultGrid.ColumnDefinitions[1].Width = new GridLength(Size.FontSize * 1.75, GridUnitType.Pixel);
+            ResultGrid.ColumnDefinitions[2].Width = new GridLength(Size.FontSize * 1.5, GridUnitType.Pixel);
+            ResultGrid.ColumnDefinitions[4].Width = new GridLength(measuredDate * 1.2 + 30, GridUnitType.Pixel);
             // The size column is the measured widest size plus 15 of padding.
-            ResultGrid.ColumnDefinitions[5].Width = new GridLength(measuredSize + 15, GridUnitType.Star);
+            ResultGrid.ColumnDefinitions[5].Width = new GridLength(measuredSize + 15, GridUnitType.Pixel);
             ResultGrid.Margin = new Thickness(5,Size.FontSize/2,10, Size.FontSize/2);
 
             // The icon is taller when examples are shown below the header.
