@@ -66,7 +66,7 @@ public partial class AICustomProvider : UserControl
         });
     }
 
-    private (int, string, string)[] OllamaModelSelection { get; set; }
+    private (int, string, string)[] OllamaModelSelection { get; set; } = [];
 
     public string SelectedModel
     {
