@@ -131,19 +131,18 @@ namespace Fenvalio
             {
                 if (this.CollapseState == CollapseState.Collapsed && this.HasChildren)
                 {
-                    // This raises ExpandButtonClicked directly without a null check, so a Right
-                    // key on an expandable item throws if no handler is attached. The button's own
+                    // This raises ExpandButtonClicked only when a handler is attached. The button's own
                     // state is left to the handler.
-                    this.ExpandButtonClicked(this, new CollapseInfoEventArgs() { OldState = CollapseState.Collapsed, NewState = CollapseState.Expanded });
+                    this.ExpandButtonClicked?.Invoke(this, new CollapseInfoEventArgs() { OldState = CollapseState.Collapsed, NewState = CollapseState.Expanded });
                 }
             }
             else if (e.Key == System.Windows.Input.Key.Left)
             {
                 if (this.CollapseState == CollapseState.Expanded && this.HasChildren)
                 {
-                    // Same as the Right key: this needs a subscriber and leaves the button's state
+                    // Same as the Right key: this raises only with a subscriber and leaves the button's state
                     // unchanged.
-                    this.ExpandButtonClicked(this, new CollapseInfoEventArgs() { OldState = CollapseState.Expanded, NewState = CollapseState.Collapsed });
+                    this.ExpandButtonClicked?.Invoke(this, new CollapseInfoEventArgs() { OldState = CollapseState.Expanded, NewState = CollapseState.Collapsed });
                 }
             }
 
