@@ -164,8 +164,10 @@ namespace Fenvalio
                     this.SummaryProgressCircle.Init(CurrentGuid, true);
                     this.SummaryProgressCircle.SetProgressStatusStarted(CurrentGuid);
                 }
-                // The dialog and the Document are read inside the task; if SetResult replaces
-                // Document in the meantime, the result is stored under the newer document's keys.
+                // The dialog is read inside the task; the document and its hash are taken before
+                // the task starts, so the result is stored under the keys of that document.
+                var summaryDocument = Document;
+                var summaryHash = String.IsNullOrWhiteSpace(Document.FullBinaryHash) ? DocumentAlternateHash : Document.FullBinaryHash;
                 Task.Run(() =>
                 {
                     try
@@ -177,14 +179,14 @@ namespace Fenvalio
                         var aaset = Settings.Load();
                         // Create the summary
                         var aicache = new AICache(aaset);
-                        var filenameWithExtension = Path.GetFileName(Document.FullPath);
+                        var filenameWithExtension = Path.GetFileName(summaryDocument.FullPath);
 
                         string? batchfilename = null;
                         if (dialog.DoBatch)
                         {
                             batchfilename = Path.GetFileName(aicache.GetFilename(AIType.Summary, filenameWithExtension,
-                                String.IsNullOrWhiteSpace(Document.FullBinaryHash) ? DocumentAlternateHash : Document.FullBinaryHash,
-                                Document.FullPathHashCode));
+                                summaryHash,
+                                summaryDocument.FullPathHashCode));
                         }
 
                         if (dialog.Images != null && dialog.DoImages)
@@ -201,10 +203,13 @@ namespace Fenvalio
                             if (!dialog.DoBatch)
                             {
                                 aicache.SaveDataToCache(AIType.Summary, filenameWithExtension,
-                                    String.IsNullOrWhiteSpace(Document.FullBinaryHash) ? DocumentAlternateHash : Document.FullBinaryHash,
-                                    Document.FullPathHashCode, result);
-                                Summary.SetData(result);
-                                SummaryAvailable = true;
+                                    summaryHash,
+                                    summaryDocument.FullPathHashCode, result);
+                                if (Document == summaryDocument)
+                                {
+                                    Summary.SetData(result);
+                                    SummaryAvailable = true;
+                                }
                             }
                             else
                             {
