@@ -165,7 +165,7 @@ namespace Fenvalio
 
         /// <summary>
         /// UseShellExecute with the "runas" verb asks Windows for elevation through a UAC prompt;
-        /// if the user declines, Start throws and the exception reaches the click handler.
+        /// if the user declines, Start throws and the request is dropped.
         /// </summary>
         private void StartProcess(string parameter)
         {
@@ -177,7 +177,13 @@ namespace Fenvalio
                 p.StartInfo.ArgumentList.Add(parameter);
                 p.StartInfo.CreateNoWindow = true;
 
-                p.Start();
+                try
+                {
+                    p.Start();
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                }
             }
         }
     }
