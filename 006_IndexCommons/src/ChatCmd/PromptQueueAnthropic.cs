@@ -329,6 +329,11 @@ namespace ChatCmd
                                 // logs it, and that batch is not deleted.
                                 res.Add(id, batchRes.result.error.error.type + ": " + batchRes.result.error.error.message);
                             }
+                            else if (batchRes.result.message == null)
+                            {
+                                // Canceled or expired results carry no message; report the type.
+                                res.Add(id, batchRes.result.type);
+                            }
                             else
                             {
                                 res.Add(id, batchRes.result.message.content[0].text);
