@@ -231,6 +231,7 @@ namespace ChatCmd
                 OpenAIChatMessages
             {
                 max_completion_tokens = promptInfo.MaxTokens,
+                temperature = promptInfo.Temperature,
                 model = string.IsNullOrWhiteSpace(ModelNameOverride) ? Model.Name : ModelNameOverride,
                 messages = messages.ToArray()
             };
