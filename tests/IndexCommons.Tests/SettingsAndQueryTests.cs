@@ -26,8 +26,10 @@ public class SettingsAndQueryTests
         Assert.Equal(25, loaded.NumberOfSearchResultsPerPage);
     }
 
-    [Fact]
-    public void AdvancedQueryFindsTheRightDocument()
+    [Theory]
+    [InlineData("brown AND -dog")]
+    [InlineData("quick ... fox")]
+    public void AdvancedQueryFindsTheRightDocument(string search)
     {
         using var directory = new RAMDirectory();
         using (var writer = new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48))))
@@ -35,7 +37,7 @@ public class SettingsAndQueryTests
             foreach (var (id, text) in new[] { ("a", "the quick brown fox"), ("b", "the lazy brown dog") })
                 writer.AddDocument(new Document { new StringField("id", id, Field.Store.YES), new TextField("fullcontent", text, Field.Store.NO) });
         }
-        var query = new CustomQueryParser().ParseQuery("brown AND -dog");
+        var query = new CustomQueryParser().ParseQuery(search);
         using var reader = DirectoryReader.Open(directory);
         var hits = new IndexSearcher(reader).Search(query, 10).ScoreDocs;
         Assert.Equal("a", reader.Document(Assert.Single(hits).Doc).Get("id"));

@@ -27,9 +27,8 @@ namespace IndexCommons.Lucene
 
         /// <summary>
         /// Returns the index of the closing bracket that matches the opening bracket at start.
-        /// Nested brackets of the same kind raise additionalBrackets, but a closing bracket never
-        /// lowers it, so with a nested pair the outer bracket is never matched and BracketNotClosed
-        /// is thrown.
+        /// Nested brackets of the same kind raise additionalBrackets, and each inner closing
+        /// bracket lowers it again, so only the outer closing bracket is matched.
         /// </summary>
         private static int FindMatchingBracket(string term, int start, int textOffset, char openingbracket)
         {
@@ -45,7 +44,11 @@ namespace IndexCommons.Lucene
             while (start < term.Length)
             {
                 if (term[start] == openingbracket) additionalBrackets++;
-                if (term[start] == closingBracket && additionalBrackets == 0) return start;
+                if (term[start] == closingBracket)
+                {
+                    if (additionalBrackets == 0) return start;
+                    additionalBrackets--;
+                }
                 start++;
             }
             // An unclosed bracket is reported at the end of the term, not at the opening bracket.
@@ -666,6 +669,8 @@ namespace IndexCommons.Lucene
             if (!string.IsNullOrWhiteSpace(word))
             {
                 word = word.Trim('.').Trim();
+                if (word.Length == 0)
+                    return "";
 
                 if (word.Equals("OR", StringComparison.InvariantCultureIgnoreCase) || word.Equals("AND", StringComparison.InvariantCultureIgnoreCase))
                 {
