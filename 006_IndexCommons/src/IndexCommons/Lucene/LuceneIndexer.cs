@@ -60,9 +60,10 @@ namespace IndexCommons.Lucene
             var auxCache = new AuxiliaryCache(".cch");
             var auxCacheRes = new AuxiliaryCache(".crc");
 
-            // Any type other than Documents, including compressed files, takes the media lock,
-            // while PrepareLuceneIndex still opens the index mapped to that type.
-            object toLock = type == IndexType.Documents ? DocumentIndexLock : MediaIndexLock;
+            // Each type takes the lock of the indexing loop that writes the index mapped to it,
+            // so only one writer opens that index at a time.
+            object toLock = type == IndexType.Documents ? DocumentIndexLock
+                : PathByIndexType[type] == CompressedIndexPath ? CompressedIndexLock : MediaIndexLock;
 
             lock (toLock)
             {
@@ -114,6 +115,7 @@ namespace IndexCommons.Lucene
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
