@@ -63,6 +63,9 @@ public class PdfTests
         var hit = Assert.Single(Assert.Single(offsets, x => x.Key == 1).Value);
         int start = "Second page pelican words".IndexOf("pelican");
         Assert.Equal((start, start + 7), (hit.Start, hit.End));
+        // A hit on the last word ends at the very end of the text.
+        var last = Assert.Single(Assert.Single(searcher.GetSearchResultsForDocumentWithOffsets(hits[0].DocumentInfo, "words"), x => x.Key == 1).Value);
+        Assert.Equal((start + 8, start + 13), (last.Start, last.End));
     }
 
     [Fact]

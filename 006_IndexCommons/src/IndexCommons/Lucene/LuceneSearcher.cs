@@ -131,10 +131,22 @@ namespace IndexCommons.Lucene
         {
             try
             {
-                return GetIndexedFilesAndModifiedDate(IndexType.Document, token)
-                .Concat(GetIndexedFilesAndModifiedDate(IndexType.Media, token))
-                .Concat(GetIndexedFilesAndModifiedDate(IndexType.Compressed, token))
+                return TryGetIndexedFilesAndModifiedDate(IndexType.Document, token)
+                .Concat(TryGetIndexedFilesAndModifiedDate(IndexType.Media, token))
+                .Concat(TryGetIndexedFilesAndModifiedDate(IndexType.Compressed, token))
                 .ToArray();
+            }
+            catch
+            {
+                return Array.Empty<(string, DateTime)>();
+            }
+        }
+
+        private (string, DateTime)[] TryGetIndexedFilesAndModifiedDate(IndexType type, CancellationToken token)
+        {
+            try
+            {
+                return GetIndexedFilesAndModifiedDate(type, token);
             }
             catch
             {
@@ -703,6 +715,7 @@ namespace IndexCommons.Lucene
                 var query = new TermQuery(new Term("internalid", internalid));
                 var topDocs = access.Searcher.Search(query, 1);
                 var scoreDoc = topDocs.ScoreDocs.FirstOrDefault();
+                if (scoreDoc == null) return null;
                 
                 var doc = access.Searcher.Doc(scoreDoc.Doc);
                 var info = RetrieveDocumentInfo(doc);
@@ -814,11 +827,15 @@ namespace IndexCommons.Lucene
                         }
                         else break;
                     }
-                    // The loop stops early once every boundary has been placed. Boundaries past
-                    // the end of the last run are never assigned.
+                    // The loop stops early once every boundary has been placed. A boundary at the
+                    // very end of the text is placed after the loop; any beyond it stays unassigned.
                     if (spotlights.Count <= 0) break;
                     offset1 += r.Text1Length;
                     offset2 += r.Text2Length;
+                }
+                while (spotlights.Count > 0 && spotlights.Peek() == offset1)
+                {
+                    positionAssignment[spotlights.Dequeue()] = offset2;
                 }
                 // Looking up an unassigned boundary throws KeyNotFoundException, which triggers
                 // the retry path below. Hits whose start or end fell in deleted text are dropped
