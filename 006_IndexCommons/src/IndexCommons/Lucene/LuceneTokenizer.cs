@@ -39,6 +39,7 @@ namespace IndexCommons.Lucene
 			}
 			catch
 			{
+				throw;
 			}
 
 			ICharTermAttribute termAtt = null;
