@@ -240,9 +240,12 @@ namespace IndexCommons.Parser
 
         public override FileParseResult ParseFile(string filename)
         {
-            // The FileStream is never disposed here. FileShare.ReadWrite allows files that another
+            // The FileStream is disposed once parsing returns. FileShare.ReadWrite allows files that another
             // process holds open to be read.
-            return ParseFile(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), filename);
+            using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                return ParseFile(fs, filename);
+            }
         }
     }
 
