@@ -167,6 +167,11 @@ public class FormatTests
         File.WriteAllBytes(webp, Chunk("RIFF", body));
 
         foreach (var file in new[] { mp3, jpg, webp }) Assert.True(TestIndex.Analyse(file, IndexType.Media));
+        // Archive entries come as streams that cannot seek.
+        var gz = new MemoryStream();
+        using (var z = new GZipStream(gz, CompressionMode.Compress, true)) z.Write(File.ReadAllBytes(mp3));
+        gz.Position = 0;
+        Assert.Contains("Ocelot Serenade", new MediaFileParser().ParseFile(new GZipStream(gz, CompressionMode.Decompress), mp3).Metadata.Values);
         Assert.Equal(new[] { mp3 }, FindMedia("ocelot"));
         Assert.Equal(new[] { jpg, webp }, FindMedia("quetzalcam"));
     }

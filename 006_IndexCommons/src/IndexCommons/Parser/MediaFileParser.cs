@@ -132,18 +132,22 @@ namespace IndexCommons.Parser
 
         public override MediaParseResult ParseFile(Stream stream, string filename)
         {
-            // Non-seekable streams are buffered fully in memory. The 1 GiB cap is checked through
-            // Length, which such streams may not support and which can then throw.
+            // Non-seekable streams are buffered fully in memory. The 1 GiB cap is checked on the
+            // buffered size while copying.
             if (stream.CanSeek == false)
             {
-                if (stream.Length > 1024 * 1024 * 1024)
-                {
-                    return null;
-                }
-
                 using (MemoryStream source = new MemoryStream())
                 {
-                    stream.CopyTo(source);
+                    byte[] buffer = new byte[81920];
+                    int read;
+                    while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        source.Write(buffer, 0, read);
+                        if (source.Length > 1024 * 1024 * 1024)
+                        {
+                            return null;
+                        }
+                    }
 
                     var tagFile = TagLib.File.Create(new FileBytesAbstraction(filename, source.ToArray()));
                     return this.CreateMediaParseResult(tagFile);
