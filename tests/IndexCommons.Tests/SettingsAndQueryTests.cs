@@ -19,11 +19,17 @@ public class SettingsAndQueryTests
         Assert.Equal(Path.Combine(TestEnvironment.AppData, "Fenvalio"), settings.IndexBasePath);
         settings.FoldersToIndex = new List<FolderWithSettings> { new FolderWithSettings("/data/books") };
         settings.NumberOfSearchResultsPerPage = 25;
+        // Extensions written with a leading dot, an extra one and a built-in one.
+        settings.FormatConfig.Add(new FormatConfig { Extension = ".log", Active = true });
+        settings.FormatConfig.Add(new FormatConfig { Extension = ".pdf", Active = true });
         settings.Save();
 
         var loaded = Settings.Load();
         Assert.Equal("/data/books", Assert.Single(loaded.FoldersToIndex).Folder);
         Assert.Equal(25, loaded.NumberOfSearchResultsPerPage);
+        var formats = Parser.ParserInitialization.CreateFormatsWithParserConfiguration();
+        Assert.IsType<Parser.TextFileParser>(formats["log"]);
+        Assert.IsType<Parser.PDFFileParser>(formats["pdf"]);
     }
 
     [Theory]

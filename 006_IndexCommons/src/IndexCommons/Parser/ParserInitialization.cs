@@ -77,10 +77,9 @@ public class ParserInitialization
             var existingFormats = integrated.Keys.ToHashSet(StringComparer.InvariantCultureIgnoreCase);
 
             // A configured extension counts as extra when no built-in parser owns it; the
-            // comparison is case-insensitive, but a leading dot is not trimmed here, so ".pdf"
-            // lands in the extra list.
-            var formats = settings.FormatConfig.Where(x => !existingFormats.Contains(x.Extension));
-            var extraFormats = settings.FormatConfig.Where(x => existingFormats.Contains(x.Extension));
+            // comparison is case-insensitive and ignores a leading dot, so ".pdf" is built-in.
+            var formats = settings.FormatConfig.Where(x => !existingFormats.Contains(x.Extension.Trim('.')));
+            var extraFormats = settings.FormatConfig.Where(x => existingFormats.Contains(x.Extension.Trim('.')));
 
             // The first item holds the configured formats that have a built-in parser, the second
             // the extra ones.
@@ -95,8 +94,8 @@ public class ParserInitialization
 
             var existingFormats = integrated.Keys.ToHashSet(StringComparer.InvariantCultureIgnoreCase);
 
-            var formats = settings.FormatConfig.Where(x => !existingFormats.Contains(x.Extension));
-            var activeExtensionsFromFormats = settings.FormatConfig.Where(x => x.Active).Select(x => x.Extension);
+            var formats = settings.FormatConfig.Where(x => !existingFormats.Contains(x.Extension.Trim('.')));
+            var activeExtensionsFromFormats = settings.FormatConfig.Where(x => x.Active).Select(x => x.Extension.Trim('.'));
             var plusExtensions = settings.FoldersToIndex.SelectMany(x => x.PlusExtensions).ToArray();
 
             if (ignorePlusExtensions)
