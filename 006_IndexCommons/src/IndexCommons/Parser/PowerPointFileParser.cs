@@ -40,12 +40,13 @@ public class PowerPointFileParser : BaseDocumentParser, IFileParser
 
         public override FileParseResult ParseFile(Stream stream, string filename)
         {
+            Syncfusion.Presentation.IPresentation presentation = null;
+            var tempfilename = "";
+            Stream tempStream = null;
+            PdfDocument doc = null;
             try
             {
                 var ext = Path.GetExtension(filename);
-                Syncfusion.Presentation.IPresentation presentation = null;
-                var tempfilename = "";
-                Stream tempStream = null;
                 // Presentation.Open needs a seekable stream, so others are first copied to a
                 // temporary file.
                 if (stream.CanSeek)
@@ -58,12 +59,13 @@ public class PowerPointFileParser : BaseDocumentParser, IFileParser
                     tempStream = File.OpenRead(tempfilename);
                     presentation = Presentation.Open(tempStream);
                 }
-                PdfDocument doc = PresentationToPdfConverter.Convert(presentation);
+                doc = PresentationToPdfConverter.Convert(presentation);
                 byte[] data = null;
                 using (MemoryStream outputStream = new MemoryStream(500000))
                 {
                     doc.Save(outputStream);
                     doc.Close();
+                    doc = null;
                     outputStream.Flush();
                     data = outputStream.ToArray();
                 }
@@ -107,19 +109,23 @@ public class PowerPointFileParser : BaseDocumentParser, IFileParser
                 if (!String.IsNullOrWhiteSpace(presentation.BuiltInDocumentProperties.Author)) result.Metadata["Author"] = presentation.BuiltInDocumentProperties.Author;
                 if (!String.IsNullOrWhiteSpace(presentation.BuiltInDocumentProperties.Keywords)) result.Metadata["Keywords"] = presentation.BuiltInDocumentProperties.Keywords;
 
-                // On an exception the presentation and temporary file are never released, and null
-                // is returned.
-                presentation.Close();
-                if (tempStream != null)
-                {
-                    tempStream.Close();
-                    tempStream.Dispose();
-                    StreamCascade.DeleteTemporaryClone(tempfilename);
-                }
                 return result;
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // The presentation, PDF and temporary file are released in every case; on an
+                // exception null is returned.
+                if (doc != null) doc.Close();
+                if (presentation != null) presentation.Close();
+                if (tempStream != null)
+                {
+                    tempStream.Close();
+                    tempStream.Dispose();
+                }
+                if (tempfilename != "") StreamCascade.DeleteTemporaryClone(tempfilename);
             }
            return null;
         }
