@@ -48,10 +48,14 @@ public class EBookLoader
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                throw new InvalidDataException("The stream is neither a readable EPUB nor a convertible MOBI.", e);
             }
         }
+        
+        if (epubBook == null)
+            throw new InvalidDataException("The stream is neither a readable EPUB nor a convertible MOBI.");
         
         // This dictionary shall contain the mapping from an anchor to the filename in which the anchor is
         var anchorDictionary = new Dictionary<string, string>();
