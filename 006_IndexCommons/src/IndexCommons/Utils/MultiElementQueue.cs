@@ -16,7 +16,7 @@ namespace IndexCommons.Utils {
         }
         public void Enqueue(T item, CancellationToken token) {
             while (!token.IsCancellationRequested) {
-                while (QueueFull()) Thread.Sleep(rnd.Next(100, 400));
+                while (QueueFull() && !token.IsCancellationRequested) Thread.Sleep(rnd.Next(100, 400));
                 lock (Queue) {
                     if (Queue.Count >= MaxElementsInQueue) continue;
                     Queue.Enqueue(item);
