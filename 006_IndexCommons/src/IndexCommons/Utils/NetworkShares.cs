@@ -223,6 +223,8 @@ namespace IndexCommons.Utils {
             resource.lpRemoteName = computerName;
             pResource = Marshal.AllocHGlobal(Marshal.SizeOf(resource));
             Marshal.StructureToPtr(resource, pResource, false);
+            var pBuffer = IntPtr.Zero;
+            try {
 
             uint status = WNetOpenEnum(ResourceScope.ResourceGlobalnet, ResourceType.ResourcetypeAny, 0, pResource, out hEnum);
 
@@ -230,7 +232,7 @@ namespace IndexCommons.Utils {
                 yield break;
 
             int numberOfEntries = -1;
-            var pBuffer = Marshal.AllocHGlobal(bufferSize);
+            pBuffer = Marshal.AllocHGlobal(bufferSize);
 
             status = WNetEnumResource(hEnum, ref numberOfEntries, pBuffer, ref bufferSize);
             if (status == 0 && numberOfEntries > 0) {
@@ -243,6 +245,14 @@ namespace IndexCommons.Utils {
                         path = path.Substring(lastPathDivider + 1);
                     yield return path;
                 }
+            }
+            } finally {
+                if (pBuffer != IntPtr.Zero)
+                    Marshal.FreeHGlobal(pBuffer);
+                if (hEnum != IntPtr.Zero)
+                    WNetCloseEnum(hEnum);
+                Marshal.DestroyStructure(pResource, typeof(NetResource));
+                Marshal.FreeHGlobal(pResource);
             }
         }
     }
