@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using IndexCommons.Models;
 using System.Linq;
@@ -6,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Color = System.Windows.Media.Color;
 
 namespace Fenvalio.BasicControls
@@ -20,6 +22,8 @@ namespace Fenvalio.BasicControls
         public event MySelectionChangedEventHandler SelectionChanged;
 
         public DocumentResult? SelectedItem { get; private set; } = null;
+
+        private DocumentSearchResult? selectedInfo = null;
 
         public Dictionary<int, DocumentResult> ResultTemplateByNumberOfExcerpts { get; set; }
         private int MaxExamples { get; set; } = 5;
@@ -101,6 +105,7 @@ namespace Fenvalio.BasicControls
                 myPos += items[i].ItemHeight;
             }
             ResultItems = items;
+            Dispatcher.BeginInvoke(new Action(() => ListScrollViewer_OnScrollChanged(ListScrollViewer, null)), DispatcherPriority.Loaded);
         }
 
 
@@ -134,8 +139,8 @@ namespace Fenvalio.BasicControls
         {
             // With VerticalOffset 500 and a viewport of 400, items that overlap the range 300 to
             // 1100 count as visible.
-            double start = e.VerticalOffset - ListScrollViewer.ViewportHeight / 2;
-            double end   = e.VerticalOffset + ListScrollViewer.ViewportHeight + ListScrollViewer.ViewportHeight / 2;
+            double start = ListScrollViewer.VerticalOffset - ListScrollViewer.ViewportHeight / 2;
+            double end   = ListScrollViewer.VerticalOffset + ListScrollViewer.ViewportHeight + ListScrollViewer.ViewportHeight / 2;
             if (ResultItems != null)
             {
                 //get list of items that should be visible
@@ -174,7 +179,8 @@ namespace Fenvalio.BasicControls
                         Grid.SetRow(freeElem, item.ResultPosition);
                         // The selected item keeps its highlight when it comes back into view.
                         // Other rows alternate white and white smoke.
-                        freeElem.Background = item == SelectedItem?.DocumentInfo ? new SolidColorBrush(Color.FromArgb(0x66, 0x00, 0x78, 0xD7)) : item.ResultPosition%2 == 0 ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.WhiteSmoke;
+                        if (item == selectedInfo) SelectedItem = freeElem;
+                        freeElem.Background = item == selectedInfo ? new SolidColorBrush(Color.FromArgb(0x66, 0x00, 0x78, 0xD7)) : item.ResultPosition%2 == 0 ? System.Windows.Media.Brushes.White : System.Windows.Media.Brushes.WhiteSmoke;
                         item.PreparePresentation(item);
                         freeElem.SetData(item, "abc",0, MaxExamples);
                         int numExamples = item.Excerpts.Count;
@@ -213,6 +219,7 @@ namespace Fenvalio.BasicControls
             {
                 DocumentResult? oldSelectedItem = this.SelectedItem;
                 this.SelectedItem = e.Source as DocumentResult;
+                selectedInfo = item.DocumentInfo;
                 foreach (DocumentResult element in AssignedItems)
                 {
                     // Every assigned row is repainted, so the highlight moves away from the
