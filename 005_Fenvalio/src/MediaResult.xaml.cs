@@ -82,6 +82,7 @@ namespace Fenvalio
             t.Inlines.Add(filenameRuns);
 
             Path.Content = PathShortener.ShortenPathString(Path, MediaInfo.DocumentInfo.PathWithoutFilename, PathNameStackpanel.ActualWidth);
+            LastPathWidth = double.NaN;
 
             // Rounds up to whole kilobytes: 1 byte shows as 1 KB, 1025 bytes as 2 KB.
             Size.Content = string.Format("{0:n0} KB", (long.Parse(sr.DocumentInfo.FileSize) + 1023) / 1024);

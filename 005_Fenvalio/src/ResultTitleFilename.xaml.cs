@@ -52,6 +52,7 @@ namespace Fenvalio
             // an already shortened one.
             PathOfFilename = Path.GetDirectoryName(filename);
             PathName.Text = PathOfFilename;
+            LastPathWidth = double.NaN;
             FullFilename = filename;
         }
 
