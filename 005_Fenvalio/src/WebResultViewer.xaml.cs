@@ -1099,9 +1099,8 @@ namespace Fenvalio
                 }
                 else
                 {
-                    // With no hits at all the target page is 0, so the first page is reloaded and
-                    // the marker is still shown.
-                    int? firstPage = !SearchResultsPerPage[searchTermIndex].Any() ? 0 : SearchResultsPerPage[searchTermIndex]?.Keys.Min();
+                    // With no hits at all there is no target page, so the view stays where it is.
+                    int? firstPage = !SearchResultsPerPage[searchTermIndex].Any() ? null : SearchResultsPerPage[searchTermIndex]?.Keys.Min();
                     if (firstPage.HasValue)
                     {
                         CurrentPage = firstPage.Value;
@@ -1141,7 +1140,7 @@ namespace Fenvalio
                 }
                 else
                 {
-                    int? lastPage = !SearchResultsPerPage[searchTermIndex].Any() ? 0 : SearchResultsPerPage[searchTermIndex]?.Keys.Max();
+                    int? lastPage = !SearchResultsPerPage[searchTermIndex].Any() ? null : SearchResultsPerPage[searchTermIndex]?.Keys.Max();
                     if (lastPage.HasValue)
                     {
                         CurrentPage = lastPage.Value;
