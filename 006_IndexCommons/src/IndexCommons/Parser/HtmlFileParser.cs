@@ -19,7 +19,10 @@ namespace IndexCommons.Parser
 
         public override FileParseResult ParseFile(string filename)
         {
-            return ParseFile(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), filename);
+            using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                return ParseFile(fs, filename);
+            }
         }
         public override FileParseResult ParseFile(Stream stream, string filename)
         {
