@@ -57,6 +57,9 @@ namespace IndexCommons.Parser
         }
         public override FileParseResult ParseFile(Stream stream, string filename)
         {
+            IWorkbook workbook = null;
+            string fn = "";
+            Stream tempStream = null;
             try
             {
 
@@ -117,9 +120,6 @@ namespace IndexCommons.Parser
                 application.DefaultVersion = ExcelVersion.Excel2016;
                 application.UseFastRecordParsing = true;
 
-                IWorkbook workbook = null;
-                string fn = "";
-                Stream tempStream = null;
                 // A non-seekable stream is cloned to a temporary file first. This branch owns that
                 // file and deletes it after the workbook closes.
                 if (stream.CanSeek)
@@ -213,20 +213,23 @@ namespace IndexCommons.Parser
                 #endregion
 
 
-                workbook.Close();
+                return fileParseResult;
+            }
+            catch (Exception ex)
+            {
+                // Every failure is reported only as a null result.
+                return null;
+            }
+            finally
+            {
+                // The workbook and temporary file are released in every case.
+                if (workbook != null) workbook.Close();
                 if (tempStream != null)
                 {
                     tempStream.Close();
                     tempStream.Dispose();
                     StreamCascade.DeleteTemporaryClone(fn);
                 }
-                return fileParseResult;
-            }
-            catch (Exception ex)
-            {
-                // Every failure, including a temporary file left undeleted when the failure occurs
-                // before cleanup, is reported only as a null result.
-                return null;
             }
         }
 

@@ -62,16 +62,15 @@ namespace IndexCommons.Parser
 
         public override FileParseResult ParseFile(Stream stream, string filename)
         {
+            WordDocument wordDocument = null;
+            string temporaryCloneFilename = "";
+            Stream temporaryCloneStream = null;
             try
             {
                 string ext = Path.GetExtension(filename);
                 // An unlisted extension always produces null.
                 if (FormatTypeByExtension.ContainsKey(ext))
                 {
-                    WordDocument wordDocument = null;
-
-                    string temporaryCloneFilename = "";
-                    Stream temporaryCloneStream = null;
                     // DocIO is given a seekable stream; other streams are first cloned to a
                     // temporary file and that file is opened.
                     if (stream.CanSeek)
@@ -119,17 +118,6 @@ namespace IndexCommons.Parser
 
                             result.Metadata = RetrieveMetadata(wordDocument);
 
-                            // Cleanup happens only on success; if an exception is thrown earlier,
-                            // the document and temporary clone are left for the catch to skip
-                            // past.
-                            wordDocument.Close();
-                            if (temporaryCloneStream != null)
-                            {
-                                temporaryCloneStream.Close();
-                                temporaryCloneStream.Dispose();
-                                StreamCascade.DeleteTemporaryClone(temporaryCloneFilename);
-                            }
-
                             return result;
                         }
                     }
@@ -137,6 +125,17 @@ namespace IndexCommons.Parser
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // The document and temporary clone are released in every case.
+                if (wordDocument != null) wordDocument.Close();
+                if (temporaryCloneStream != null)
+                {
+                    temporaryCloneStream.Close();
+                    temporaryCloneStream.Dispose();
+                    StreamCascade.DeleteTemporaryClone(temporaryCloneFilename);
+                }
             }
 
             return null;
