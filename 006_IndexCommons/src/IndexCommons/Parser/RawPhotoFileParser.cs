@@ -58,7 +58,7 @@ namespace IndexCommons.Parser
             // values (priority 1) win over mask or reduced ones (priority -1).
             foreach ((Directory dir, int priority) in orderedDirs)
             {
-                @AddAllTags(result.Metadata, dir);
+                AddAllTags(result.Metadata, dir);
             }
 
             // A width of "4000 pixels" becomes "4000": "pixel" is removed first and then the
@@ -108,7 +108,7 @@ namespace IndexCommons.Parser
             }
         }
 
-        private void @AddAllTags(Dictionary<string, string> output, Directory input)
+        private void AddAllTags(Dictionary<string, string> output, Directory input)
         {
             foreach (var tag in input.Tags)
             {
@@ -128,7 +128,7 @@ namespace IndexCommons.Parser
         /// A directory counts as a mask or reduced one when any tag description other than type 255
         /// contains "mask" or "reduced", in any letter case.
         /// </summary>
-        private bool @IsMaskOrReducedDirectory(Directory directory)
+        private bool IsMaskOrReducedDirectory(Directory directory)
         {
             foreach (var tag in directory.Tags)
             {
