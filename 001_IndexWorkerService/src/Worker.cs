@@ -315,7 +315,9 @@ namespace IndexWorkerService
                     {
                         lastUpdate[filename] = DateTime.Now;
                     }
-                    Task.Delay(5000).ContinueWith(async x =>
+                    // A timer may fire a moment before the clock shows 5 s have passed, which would
+                    // leave the last change unsent, so the check waits a little longer.
+                    Task.Delay(5100).ContinueWith(async x =>
                     {
                         var files = new HashSet<string>();
                         lock (updateLock)
