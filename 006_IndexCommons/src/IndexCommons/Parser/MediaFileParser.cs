@@ -136,18 +136,9 @@ namespace IndexCommons.Parser
             // buffered size while copying.
             if (stream.CanSeek == false)
             {
-                using (MemoryStream source = new MemoryStream())
+                using (MemoryStream source = FileReader.CopyToMemory(stream, 1024 * 1024 * 1024))
                 {
-                    byte[] buffer = new byte[81920];
-                    int read;
-                    while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        source.Write(buffer, 0, read);
-                        if (source.Length > 1024 * 1024 * 1024)
-                        {
-                            return null;
-                        }
-                    }
+                    if (source == null) return null;
 
                     var tagFile = TagLib.File.Create(new FileBytesAbstraction(filename, source.ToArray()));
                     return this.CreateMediaParseResult(tagFile);

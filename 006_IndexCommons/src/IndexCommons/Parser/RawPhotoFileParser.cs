@@ -84,19 +84,9 @@ namespace IndexCommons.Parser
             {
                 // The size limit is 1 GiB (1073741824 bytes); above it the method returns null and
                 // does not parse.
-                using (MemoryStream ms = new MemoryStream())
+                using (MemoryStream ms = FileReader.CopyToMemory(stream, 1073741824L))
                 {
-                    byte[] buffer = new byte[81920];
-                    int read;
-                    while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        ms.Write(buffer, 0, read);
-                        if (ms.Length > 1073741824L)
-                        {
-                            return null;
-                        }
-                    }
-                    ms.Seek(0, SeekOrigin.Begin);
+                    if (ms == null) return null;
                     var metadata = ImageMetadataReader.ReadMetadata(ms);
                     return CreateMediaParseResult(metadata);
                 }

@@ -64,4 +64,26 @@ public class FileReader
             return target.ToArray();
         }
     }
+
+    /// <summary>
+    /// Copies a stream that need not seek, from its current position, into a rewound memory
+    /// stream. Returns null as soon as more than maxLength bytes have been read.
+    /// </summary>
+    public static MemoryStream? CopyToMemory(Stream stream, long maxLength)
+    {
+        var target = new MemoryStream();
+        byte[] buffer = new byte[81920];
+        int read;
+        while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+        {
+            target.Write(buffer, 0, read);
+            if (target.Length > maxLength)
+            {
+                target.Dispose();
+                return null;
+            }
+        }
+        target.Seek(0, SeekOrigin.Begin);
+        return target;
+    }
 }
