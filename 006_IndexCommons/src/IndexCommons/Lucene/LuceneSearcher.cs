@@ -129,17 +129,12 @@ namespace IndexCommons.Lucene
 
         public (string, DateTime)[] GetAllIndexedFilesAndModifiedDate(CancellationToken token)
         {
-            try
-            {
-                return TryGetIndexedFilesAndModifiedDate(IndexType.Document, token)
-                .Concat(TryGetIndexedFilesAndModifiedDate(IndexType.Media, token))
-                .Concat(TryGetIndexedFilesAndModifiedDate(IndexType.Compressed, token))
-                .ToArray();
-            }
-            catch
-            {
-                return Array.Empty<(string, DateTime)>();
-            }
+            // Each index is read on its own, so one that cannot be read gives no entries and the
+            // others still count.
+            return TryGetIndexedFilesAndModifiedDate(IndexType.Document, token)
+            .Concat(TryGetIndexedFilesAndModifiedDate(IndexType.Media, token))
+            .Concat(TryGetIndexedFilesAndModifiedDate(IndexType.Compressed, token))
+            .ToArray();
         }
 
         private (string, DateTime)[] TryGetIndexedFilesAndModifiedDate(IndexType type, CancellationToken token)
