@@ -197,7 +197,6 @@ namespace EvnoDex
                     if (status.Contains("ERROR:"))
                     {
                         this.ProgressBar.ProgressColor = Brushes.Red;
-                        Error = true;
                         tooltip.TooltipTitle = Properties.OCR.OCRWorkItemError;
                         this.WarningMessagePlaceholder.Visibility = Visibility.Visible;
                     }
