@@ -199,7 +199,10 @@ public partial class PDFResultViewerNew
                 SummaryProgressCircle.SetProgressStatusStarted(CurrentGuid);
             }
             // The AI request runs off the UI thread; all control updates go back through
-            // Dispatcher.Invoke.
+            // Dispatcher.Invoke. The document and its hash are taken before the task starts, so
+            // the result is stored under the keys of that document.
+            var summaryDocument = Document;
+            var summaryHash = string.IsNullOrWhiteSpace(Document.FullBinaryHash) ? this.DocumentAlternateHash : Document.FullBinaryHash;
             Task.Run(() =>
             {
                 try
@@ -208,13 +211,13 @@ public partial class PDFResultViewerNew
                     string result = "";
                     var aaset = Settings.Load();
                     var cache = new AICache(aaset);
-                    var filenameWithExtension = Path.GetFileName(Document.FullPath);
+                    var filenameWithExtension = Path.GetFileName(summaryDocument.FullPath);
                     string? batchfilename = null;
                     if(dialog.DoBatch)
                     {
                         // In batch mode the request is given a cache file name, and the result
                         // comes back later through BatchDone instead of being shown now.
-                        batchfilename = Path.GetFileName(cache.GetFilename(AIType.Summarize,filenameWithExtension,string.IsNullOrWhiteSpace(Document.FullBinaryHash) ? this.DocumentAlternateHash : Document.FullBinaryHash,  Document.FullPathHashCode));
+                        batchfilename = Path.GetFileName(cache.GetFilename(AIType.Summarize,filenameWithExtension,summaryHash,  summaryDocument.FullPathHashCode));
                     }
                     if (dialog.Images != null && dialog.DoImages)
                     {
@@ -228,9 +231,12 @@ public partial class PDFResultViewerNew
                     { 
                         if(!dialog.DoBatch)
                         {
-                            cache.SaveDataToCache(AIType.Summarize, filenameWithExtension, string.IsNullOrWhiteSpace(Document.FullBinaryHash) ? this.DocumentAlternateHash : Document.FullBinaryHash, Document.FullPathHashCode, result);
-                            this.Summary.SetData(result);
-                            SummaryAvailable = true;
+                            cache.SaveDataToCache(AIType.Summarize, filenameWithExtension, summaryHash, summaryDocument.FullPathHashCode, result);
+                            if (Document == summaryDocument)
+                            {
+                                this.Summary.SetData(result);
+                                SummaryAvailable = true;
+                            }
                         }
                         else
                         {

@@ -120,21 +120,25 @@ namespace Fenvalio {
                     SummaryProgressCircle.Init(CurrentGuid, true);
                     SummaryProgressCircle.SetProgressStatusStarted(CurrentGuid);
                 }
+                // The document and its hash are taken before the task starts, so the result is
+                // stored under the keys of that document.
+                var summaryDocument = Document;
+                var summaryHash = string.IsNullOrWhiteSpace(Document.FullBinaryHash) ? DocumentAlternateHash : Document.FullBinaryHash;
                 Task.Run(() => {
                     try {
                         double cost = 0;
                         string summary = "";
                         var currset = Settings.Load();
                         var cache = new AICache(currset);
-                        var filenameWithExtension = Path.GetFileName(Document.FullPath);
+                        var filenameWithExtension = Path.GetFileName(summaryDocument.FullPath);
                         string batchfilename = null;
                         if (dialog.DoBatch) {
                             // The batch file name comes from the same cache naming used for
                             // summaries, so that BatchDone can match the finished job to this
                             // document.
                             batchfilename = Path.GetFileName(cache.GetFilename(AIType.Summarize, filenameWithExtension,
-                                                                     string.IsNullOrWhiteSpace(Document.FullBinaryHash) ? DocumentAlternateHash : Document.FullBinaryHash,
-                                                                     Document.FullPathHashCode));
+                                                                     summaryHash,
+                                                                     summaryDocument.FullPathHashCode));
                         }
                         if (dialog.Images != null && dialog.DoImages) {
                             (cost, summary) = Summarize.ProcessImageDocumentAnalysis(dialog.Provider, dialog.Images, false, dialog.TargetLanguageName, batchfilename);
@@ -146,9 +150,11 @@ namespace Fenvalio {
                         Dispatcher.Invoke(() => {
                             if (!dialog.DoBatch) {
                                 cache.SaveDataToCache(AIType.Summarize, filenameWithExtension,
-                                    string.IsNullOrWhiteSpace(Document.FullBinaryHash) ? DocumentAlternateHash : Document.FullBinaryHash, Document.FullPathHashCode, summary);
-                                Summary.SetData(summary);
-                                SummaryAvailable = true;
+                                    summaryHash, summaryDocument.FullPathHashCode, summary);
+                                if (Document == summaryDocument) {
+                                    Summary.SetData(summary);
+                                    SummaryAvailable = true;
+                                }
                             } else {
                                 CurrentBatches.AddBatch(batchfilename);
                             }
