@@ -37,6 +37,10 @@ public class PdfTests
         Assert.InRange(box.X, 100, 200);
         Assert.InRange(box.Y, 680, 705);
         Assert.InRange(box.Y + box.Height, 710, 730);
+        // A selection of more than 32768 characters comes back whole.
+        var longText = string.Join(" ", Enumerable.Repeat("abcdefghij", 4000));
+        using var longHandle = PDFAnalyzer.PreparePDF(TextPdf(longText));
+        Assert.Equal(longText, PDFAnalyzer.GetPageSubstring(longHandle, 0, 0, longText.Length));
 
         var (w, h) = PDFRenderer.GetBitmapSize(handle, 300, 300, 0);
         var (bmp, bw, bh) = PDFRenderer.RenderPageToBMP(handle, 300, 300, 0, new[] { box }, Array.Empty<Rectangle>());

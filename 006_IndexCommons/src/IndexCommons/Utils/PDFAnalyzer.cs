@@ -71,7 +71,8 @@ namespace IndexCommons.Utils {
             }
         }
         public static string GetPageSubstring(PDFHandle handle, int pageIndex, int startCharIndex, int endCharIndex) {
-            ushort[] buffer = new ushort[32768];
+            // pdfium writes the range and a closing zero, so the buffer holds at least that many.
+            ushort[] buffer = new ushort[Math.Max(32768, endCharIndex - startCharIndex + 1)];
             lock (PDFHandle.PDFLock) {
                 var page = fpdfview.FPDF_LoadPage(handle.Document, pageIndex);
                 var tp = fpdf_text.FPDFTextLoadPage(page);
@@ -206,7 +207,7 @@ namespace IndexCommons.Utils {
 
         public static string ConvertUintArrayToString(ushort[] buffer) {
             int finalZero = 0;
-            while (finalZero < 32768 && buffer[finalZero] != 0) {
+            while (finalZero < buffer.Length && buffer[finalZero] != 0) {
                 finalZero++;
             }
             string result = string.Join("", buffer.Take(finalZero).Select(x => (char)x));
