@@ -166,4 +166,18 @@ public class SearchTests
         Assert.Equal("The quick brown fox", string.Concat(blocks.Select(x => x.Text)));
         Assert.Equal("brown", Assert.Single(blocks, x => x.BlockType == TextBlockType.Result).Text);
     }
+
+    [Fact]
+    public void ADocumentThatCannotBeWrittenLeavesTheRestOfItsBatch()
+    {
+        var date = DateTools.DateToString(new DateTime(2020, 3, 1), DateResolution.MILLISECOND);
+        TextIndexInformation Document(string name, string? origin) => new()
+        {
+            FullPath = Path.Combine(Folder, "batch", name), CreationDateTime = date, LastWriteDateTime = date, BinaryHash = name, Origin = origin,
+            DocumentContent = new FileParseResult { ParseResultsPerPage = new[] { "ocelot" }, ParseResultFullDocument = "ocelot", Metadata = new() }
+        };
+        // Without its origin the first cannot be written; the second, taken in the same pass, still is.
+        TestIndex.Indexer.AddOrUpdateDocumentFileToIndex(Document("noorigin.txt", null));
+        TestIndex.Add(Document("withorigin.txt", Origin.File.ToString()));
+    }
 }

@@ -161,50 +161,59 @@ namespace IndexCommons.Lucene
                             {
                                 foreach (var document in toIndex)
                                 {
-                                    // Every field is stored, so the searcher can read it back
-                                    // from a hit; the "*lower" StringFields exist for exact, case-insensitive
-                                    // matches that the tokenized TextFields cannot give.
-                                    var fields = new List<IIndexableField> {
-                            new StringField("internalid", Guid.NewGuid().ToString().Replace("-", ""), Field.Store.YES),
-                            new TextField("fullcontent", document.GetFullTextContent().Replace("_", " "), Field.Store.YES),
-                            new TextField("metadata", document.GetMetadata(), Field.Store.YES),
-                            new StringField("origin", document.Origin, Field.Store.YES),
-                            new StringField("fullcontenthash", document.GetFullContentHash(), Field.Store.YES),
-                            new StringField("fullbinaryhash", document.BinaryHash, Field.Store.YES),
-                            new TextField("extension", document.GetExtension(), Field.Store.YES),
-                            new TextField("fullpath", document.FullPath, Field.Store.YES),
-                            new StringField("fullpathlower", document.FullPath.ToLower(), Field.Store.YES),
-                            new StringField("container", "", Field.Store.YES),
-                            new StringField("fullfilenamehash", document.GetFullPathHashCode(), Field.Store.YES),
-                            new TextField("filename", document.GetFilenameWithoutExtension(), Field.Store.YES),
-                            new StringField("filenamelower", document.GetFilenameWithoutExtension().ToLower(), Field.Store.YES),
-                            new TextField("path", document.GetPathWithoutFilename(), Field.Store.YES),
-                            new StringField("pathlower", document.GetPathWithoutFilename().ToLower(), Field.Store.YES),
-                            new StringField("creationDate", document.CreationDateTime, Field.Store.YES),
-                            new StringField("lastwritedate", document.LastWriteDateTime, Field.Store.YES),
-                            new StringField("extendwidth", document.DocumentContent.ExtendWidth.ToString("D12"), Field.Store.YES),
-                            new StringField("filesize", document.FileSize.ToString("D12"), Field.Store.YES),
-                            new StringField("filetype", document.FileType.ToString(), Field.Store.YES),
-                            new StringField("numpages", document.DocumentContent.ParseResultsPerPage.Length.ToString(), Field.Store.YES),
-                            new TextField("pagecontents", string.Join(PageSeparator, document.DocumentContent.ParseResultsPerPage), Field.Store.YES),
-                        };
-
-                                    // UpdateDocument deletes every document whose
-                                    // "fullfilenamehash" equals this value before adding the new
-                                    // one, so re-indexing a path replaces its entry instead of
-                                    // duplicating it, and "internalid" is fresh on each update.
-                                    var term = new Term("fullfilenamehash", document.GetFullPathHashCode());
-                                    writerAccess.Writer.UpdateDocument(term, fields);
-
-                                    // Clearing cached compare results is best effort: a failure
-                                    // here must not stop the rest of the batch from being indexed.
                                     try
                                     {
-                                        string oldHash = document.GetFullPathHashCode();
-                                        CompareResultCache.DeleteResultFromCache(oldHash);
+                                        // Every field is stored, so the searcher can read it back
+                                        // from a hit; the "*lower" StringFields exist for exact, case-insensitive
+                                        // matches that the tokenized TextFields cannot give.
+                                        var fields = new List<IIndexableField> {
+                                new StringField("internalid", Guid.NewGuid().ToString().Replace("-", ""), Field.Store.YES),
+                                new TextField("fullcontent", document.GetFullTextContent().Replace("_", " "), Field.Store.YES),
+                                new TextField("metadata", document.GetMetadata(), Field.Store.YES),
+                                new StringField("origin", document.Origin, Field.Store.YES),
+                                new StringField("fullcontenthash", document.GetFullContentHash(), Field.Store.YES),
+                                new StringField("fullbinaryhash", document.BinaryHash, Field.Store.YES),
+                                new TextField("extension", document.GetExtension(), Field.Store.YES),
+                                new TextField("fullpath", document.FullPath, Field.Store.YES),
+                                new StringField("fullpathlower", document.FullPath.ToLower(), Field.Store.YES),
+                                new StringField("container", "", Field.Store.YES),
+                                new StringField("fullfilenamehash", document.GetFullPathHashCode(), Field.Store.YES),
+                                new TextField("filename", document.GetFilenameWithoutExtension(), Field.Store.YES),
+                                new StringField("filenamelower", document.GetFilenameWithoutExtension().ToLower(), Field.Store.YES),
+                                new TextField("path", document.GetPathWithoutFilename(), Field.Store.YES),
+                                new StringField("pathlower", document.GetPathWithoutFilename().ToLower(), Field.Store.YES),
+                                new StringField("creationDate", document.CreationDateTime, Field.Store.YES),
+                                new StringField("lastwritedate", document.LastWriteDateTime, Field.Store.YES),
+                                new StringField("extendwidth", document.DocumentContent.ExtendWidth.ToString("D12"), Field.Store.YES),
+                                new StringField("filesize", document.FileSize.ToString("D12"), Field.Store.YES),
+                                new StringField("filetype", document.FileType.ToString(), Field.Store.YES),
+                                new StringField("numpages", document.DocumentContent.ParseResultsPerPage.Length.ToString(), Field.Store.YES),
+                                new TextField("pagecontents", string.Join(PageSeparator, document.DocumentContent.ParseResultsPerPage), Field.Store.YES),
+                            };
+
+                                        // UpdateDocument deletes every document whose
+                                        // "fullfilenamehash" equals this value before adding the new
+                                        // one, so re-indexing a path replaces its entry instead of
+                                        // duplicating it, and "internalid" is fresh on each update.
+                                        var term = new Term("fullfilenamehash", document.GetFullPathHashCode());
+                                        writerAccess.Writer.UpdateDocument(term, fields);
+
+                                        // Clearing cached compare results is best effort: a failure
+                                        // here must not stop the rest of the batch from being indexed.
+                                        try
+                                        {
+                                            string oldHash = document.GetFullPathHashCode();
+                                            CompareResultCache.DeleteResultFromCache(oldHash);
+                                        }
+                                        catch
+                                        {}
                                     }
-                                    catch
-                                    {}
+                                    catch (Exception ex)
+                                    {
+                                        // One document that cannot be written is skipped, so the rest of the
+                                        // batch, already taken from the queue, is still written and committed.
+                                        Serilog.Log.Error(ex, "Not indexed: {Path}", document.FullPath);
+                                    }
                                 }
 
                                 writerAccess.Writer.Flush(triggerMerge: true, applyAllDeletes: true);
@@ -219,8 +228,11 @@ namespace IndexCommons.Lucene
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // A failed writer or commit loses this pass; the next crawl sends the files
+                    // the index lacks again.
+                    Serilog.Log.Error(ex, "Indexing pass failed");
                 }
                 // Runs outside the lock so removals can take it between passes.
                 Thread.Sleep(200);
@@ -247,34 +259,41 @@ namespace IndexCommons.Lucene
                             {
                                 foreach (var document in toIndex)
                                 {
-                                    var fields = new List<IIndexableField>
-                        {
-                            new StringField("internalid", Guid.NewGuid().ToString().Replace("-", ""), Field.Store.YES),
-                            new StringField("origin", document.Origin, Field.Store.YES),
-                            new TextField("extension", document.GetExtension(), Field.Store.YES),
-                            new TextField("fullpath", document.FullPath, Field.Store.YES),
-                            new StringField("fullpathlower", document.FullPath.ToLower(), Field.Store.YES),
-                            new StringField("container", "", Field.Store.YES),
-                            new StringField("fullfilenamehash", document.GetFullPathHashCode(), Field.Store.YES),
-                            new TextField("filename", document.GetFilenameWithoutExtension(), Field.Store.YES),
-                            new StringField("filenamelower", document.GetFilenameWithoutExtension().ToLower(), Field.Store.YES),
-                            new TextField("path", document.GetPathWithoutFilename(), Field.Store.YES),
-                            new StringField("pathlower", document.GetPathWithoutFilename().ToLower(), Field.Store.YES),
-                            new StringField("creationDate", document.CreationDateTime, Field.Store.YES),
-                            new StringField("lastwritedate", document.LastWriteDateTime, Field.Store.YES),
-                            new StringField("filesize", document.FileSize.ToString("D12"), Field.Store.YES),
-                            new TextField("filetype", document.FileType.ToString(), Field.Store.YES)
-                        };
-
-                                    var term = new Term("fullfilenamehash", document.GetFullPathHashCode());
-                                    writerAccess.Writer.UpdateDocument(term, fields);
-
                                     try
                                     {
-                                        string oldHash = document.GetFullPathHashCode();
-                                        CompareResultCache.DeleteResultFromCache(oldHash);
+                                        var fields = new List<IIndexableField>
+                            {
+                                new StringField("internalid", Guid.NewGuid().ToString().Replace("-", ""), Field.Store.YES),
+                                new StringField("origin", document.Origin, Field.Store.YES),
+                                new TextField("extension", document.GetExtension(), Field.Store.YES),
+                                new TextField("fullpath", document.FullPath, Field.Store.YES),
+                                new StringField("fullpathlower", document.FullPath.ToLower(), Field.Store.YES),
+                                new StringField("container", "", Field.Store.YES),
+                                new StringField("fullfilenamehash", document.GetFullPathHashCode(), Field.Store.YES),
+                                new TextField("filename", document.GetFilenameWithoutExtension(), Field.Store.YES),
+                                new StringField("filenamelower", document.GetFilenameWithoutExtension().ToLower(), Field.Store.YES),
+                                new TextField("path", document.GetPathWithoutFilename(), Field.Store.YES),
+                                new StringField("pathlower", document.GetPathWithoutFilename().ToLower(), Field.Store.YES),
+                                new StringField("creationDate", document.CreationDateTime, Field.Store.YES),
+                                new StringField("lastwritedate", document.LastWriteDateTime, Field.Store.YES),
+                                new StringField("filesize", document.FileSize.ToString("D12"), Field.Store.YES),
+                                new TextField("filetype", document.FileType.ToString(), Field.Store.YES)
+                            };
+
+                                        var term = new Term("fullfilenamehash", document.GetFullPathHashCode());
+                                        writerAccess.Writer.UpdateDocument(term, fields);
+
+                                        try
+                                        {
+                                            string oldHash = document.GetFullPathHashCode();
+                                            CompareResultCache.DeleteResultFromCache(oldHash);
+                                        }
+                                        catch { }
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        Serilog.Log.Error(ex, "Not indexed: {Path}", document.FullPath);
+                                    }
                                 }
 
                                 writerAccess.Writer.Flush(triggerMerge: true, applyAllDeletes: true);
@@ -287,8 +306,9 @@ namespace IndexCommons.Lucene
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Serilog.Log.Error(ex, "Indexing pass failed");
                 }
                 Thread.Sleep(200);
             }
@@ -313,53 +333,60 @@ namespace IndexCommons.Lucene
                             {
                                 foreach (var document in toIndex)
                                 {
-                                    // Tags are looked up by the exact keys Title, Artists, Album
-                                    // and so on; a key in different case is not found and indexes
-                                    // as empty.
-                                    var metadata = document.MediaContent.Metadata;
-                                    var fields = new List<IIndexableField>
-                                    {
-                                        new StringField("internalid", Guid.NewGuid().ToString().Replace("-", ""), Field.Store.YES),
-                                        new TextField("fullcontent", document.GetFullTextContent().Replace("_", " "), Field.Store.YES),
-                                        new StringField("fullcontenthash", document.GetFullContentHash(), Field.Store.YES),
-                                        new TextField("metadata", document.GetMetadata(), Field.Store.YES),
-                                        new TextField("extension", document.GetExtension(), Field.Store.YES),
-                                        new TextField("fullpath", document.FullPath, Field.Store.YES),
-                                        new StringField("fullpathlower", document.FullPath.ToLower(), Field.Store.YES),
-                                        new StringField("fullfilenamehash", document.GetFullPathHashCode(), Field.Store.YES),
-                                        new TextField("filename", document.GetFilenameWithoutExtension(), Field.Store.YES),
-                                        new StringField("filenamelower", document.GetFilenameWithoutExtension().ToLower(), Field.Store.YES),
-                                        new TextField("path", document.GetPathWithoutFilename(), Field.Store.YES),
-                                        new StringField("pathlower", document.GetPathWithoutFilename().ToLower(), Field.Store.YES),
-                                        new StringField("creationDate", document.CreationDateTime, Field.Store.YES),
-                                        new StringField("lastwritedate", document.LastWriteDateTime, Field.Store.YES),
-                                        new StringField("filesize", document.FileSize.ToString("D12"), Field.Store.YES),
-                                        new StringField("filetype", document.FileType.ToString(), Field.Store.YES),
-                                        new TextField("title", metadata.ContainsKey("Title") ? metadata["Title"] : "", Field.Store.YES),
-                                        new TextField("artists", metadata.ContainsKey("Artists") ? metadata["Artists"] : "", Field.Store.YES),
-                                        new TextField("albumartists", metadata.ContainsKey("AlbumArtists") ? metadata["AlbumArtists"] : "", Field.Store.YES),
-                                        new TextField("album", metadata.ContainsKey("Album") ? metadata["Album"] : "", Field.Store.YES),
-                                        new TextField("genres", metadata.ContainsKey("Genres") ? metadata["Genres"] : "", Field.Store.YES),
-                                        new StringField("track", metadata.ContainsKey("Track") ? metadata["Track"] : "", Field.Store.YES),
-                                        new StringField("trackcount", metadata.ContainsKey("TrackCount") ? metadata["TrackCount"] : "", Field.Store.YES),
-                                        new StringField("year", metadata.ContainsKey("Year") ? metadata["Year"] : "", Field.Store.YES),
-                                        new StringField("bitrate", document.MediaContent.AudioBitrate ?? "", Field.Store.YES),
-                                        new StringField("channels", document.MediaContent.Channels ?? "", Field.Store.YES),
-                                        new StringField("samplerate", document.MediaContent.AudioSampleRate ?? "", Field.Store.YES),
-                                        new StringField("duration", document.MediaContent.Duration ?? "", Field.Store.YES),
-                                        new StringField("width", document.MediaContent.Width ?? "", Field.Store.YES),
-                                        new StringField("height", document.MediaContent.Height ?? "", Field.Store.YES),
-                                    };
-
-                                    var term = new Term("fullfilenamehash", document.GetFullPathHashCode());
-                                    writerAccess.Writer.UpdateDocument(term, fields);
-
                                     try
                                     {
-                                        string oldHash = document.GetFullPathHashCode();
-                                        CompareResultCache.DeleteResultFromCache(oldHash);
+                                        // Tags are looked up by the exact keys Title, Artists, Album
+                                        // and so on; a key in different case is not found and indexes
+                                        // as empty.
+                                        var metadata = document.MediaContent.Metadata;
+                                        var fields = new List<IIndexableField>
+                                        {
+                                            new StringField("internalid", Guid.NewGuid().ToString().Replace("-", ""), Field.Store.YES),
+                                            new TextField("fullcontent", document.GetFullTextContent().Replace("_", " "), Field.Store.YES),
+                                            new StringField("fullcontenthash", document.GetFullContentHash(), Field.Store.YES),
+                                            new TextField("metadata", document.GetMetadata(), Field.Store.YES),
+                                            new TextField("extension", document.GetExtension(), Field.Store.YES),
+                                            new TextField("fullpath", document.FullPath, Field.Store.YES),
+                                            new StringField("fullpathlower", document.FullPath.ToLower(), Field.Store.YES),
+                                            new StringField("fullfilenamehash", document.GetFullPathHashCode(), Field.Store.YES),
+                                            new TextField("filename", document.GetFilenameWithoutExtension(), Field.Store.YES),
+                                            new StringField("filenamelower", document.GetFilenameWithoutExtension().ToLower(), Field.Store.YES),
+                                            new TextField("path", document.GetPathWithoutFilename(), Field.Store.YES),
+                                            new StringField("pathlower", document.GetPathWithoutFilename().ToLower(), Field.Store.YES),
+                                            new StringField("creationDate", document.CreationDateTime, Field.Store.YES),
+                                            new StringField("lastwritedate", document.LastWriteDateTime, Field.Store.YES),
+                                            new StringField("filesize", document.FileSize.ToString("D12"), Field.Store.YES),
+                                            new StringField("filetype", document.FileType.ToString(), Field.Store.YES),
+                                            new TextField("title", metadata.ContainsKey("Title") ? metadata["Title"] : "", Field.Store.YES),
+                                            new TextField("artists", metadata.ContainsKey("Artists") ? metadata["Artists"] : "", Field.Store.YES),
+                                            new TextField("albumartists", metadata.ContainsKey("AlbumArtists") ? metadata["AlbumArtists"] : "", Field.Store.YES),
+                                            new TextField("album", metadata.ContainsKey("Album") ? metadata["Album"] : "", Field.Store.YES),
+                                            new TextField("genres", metadata.ContainsKey("Genres") ? metadata["Genres"] : "", Field.Store.YES),
+                                            new StringField("track", metadata.ContainsKey("Track") ? metadata["Track"] : "", Field.Store.YES),
+                                            new StringField("trackcount", metadata.ContainsKey("TrackCount") ? metadata["TrackCount"] : "", Field.Store.YES),
+                                            new StringField("year", metadata.ContainsKey("Year") ? metadata["Year"] : "", Field.Store.YES),
+                                            new StringField("bitrate", document.MediaContent.AudioBitrate ?? "", Field.Store.YES),
+                                            new StringField("channels", document.MediaContent.Channels ?? "", Field.Store.YES),
+                                            new StringField("samplerate", document.MediaContent.AudioSampleRate ?? "", Field.Store.YES),
+                                            new StringField("duration", document.MediaContent.Duration ?? "", Field.Store.YES),
+                                            new StringField("width", document.MediaContent.Width ?? "", Field.Store.YES),
+                                            new StringField("height", document.MediaContent.Height ?? "", Field.Store.YES),
+                                        };
+
+                                        var term = new Term("fullfilenamehash", document.GetFullPathHashCode());
+                                        writerAccess.Writer.UpdateDocument(term, fields);
+
+                                        try
+                                        {
+                                            string oldHash = document.GetFullPathHashCode();
+                                            CompareResultCache.DeleteResultFromCache(oldHash);
+                                        }
+                                        catch { }
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        Serilog.Log.Error(ex, "Not indexed: {Path}", document.FullPath);
+                                    }
                                 }
 
                                 writerAccess.Writer.Flush(triggerMerge: true, applyAllDeletes: true);
@@ -372,8 +399,9 @@ namespace IndexCommons.Lucene
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Serilog.Log.Error(ex, "Indexing pass failed");
                 }
                 Thread.Sleep(200);
             }
