@@ -77,6 +77,7 @@ public class FormatTests
         { "utf16.txt", "zürichsee" },
         { "cp1252.txt", "brûlée" },
         { "page.html", "tapir" },
+        { "twometa.html", "capybara" },
         { "book.epub", "okapi" },
         { "book.mobi", "wombat" },
     };
@@ -87,6 +88,7 @@ public class FormatTests
         "cp1252.txt" => Encoding.Latin1.GetBytes(   // the same bytes as Windows-1252 here
             "Le café crème et la crème brûlée sont très appréciés; les élèves préfèrent le gâteau à la fraise, déjà préparé."),
         "page.html" => Encoding.UTF8.GetBytes("<html><head><title>Zoo page</title><meta name=\"author\" content=\"Ann Author\"></head><body><p>The tapir sleeps.</p></body></html>"),
+        "twometa.html" => Encoding.UTF8.GetBytes("<html><head><meta name=\"keywords\" content=\"rodent\"><meta name=\"keywords\" content=\"grass\"></head><body><p>The capybara swims.</p></body></html>"),
         "book.epub" => Epub("The okapi hides in the forest."),
         _ => Mobi("The wombat digs a burrow."),
     };

@@ -46,9 +46,8 @@ namespace IndexCommons.Parser
                 var validProps = metadata.Where(x => x.Attributes.Any(y => y.Name == "name") && x.Attributes.Any(y => y.Name == "content"));
 
                 // Meta names are case-sensitive keys here, so only lowercase "author", "keywords"
-                // and "description" match below. Duplicate names, or a null name, throw into the
-                // catch and lose the whole page.
-                var selectedMetadata = validProps.ToDictionary(
+                // and "description" match below. Of meta tags with the same name the first counts.
+                var selectedMetadata = validProps.DistinctBy(x => x.Attributes.FirstOrDefault(y => y.Name == "name")?.Value?.Trim()).ToDictionary(
                     x => x.Attributes.FirstOrDefault(y => y.Name == "name")?.Value?.Trim(),
                     x => x.Attributes.FirstOrDefault(y => y.Name == "content")?.Value?.Trim()
                 );
