@@ -15,7 +15,8 @@ public class DirectoryHelper
         FileInfo[] files = dirInfo.GetFiles();
         foreach (FileInfo file in files)
         {
-            size += file.Length;
+            // A file deleted while the folder is listed (a Lucene writer merging, say) counts as 0.
+            size += file.Exists ? file.Length : 0;
         }
         
         DirectoryInfo[] subDirs = dirInfo.GetDirectories();
